@@ -50,7 +50,7 @@ try
 				catch(Exception err)
 				{
 
-					objErrorLog.LogError(PageName, "MoveXML_Load", err.Message.ToString(), Convert.ToInt32(objConf.ComputerID), Convert.ToInt32(objConf.UserID));
+					objErrorLog.LogError(PageName, "MoveXML_Load", err.Message.ToString(), Convert.ToInt32(objConf.GetConfigValue(objConf.ComputerID)), Convert.ToInt32(objConf.GetConfigValue(objConf.UserID)));
 				}
 }
 private void MoveXMLFile (string strXMLFile)

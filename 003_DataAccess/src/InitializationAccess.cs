@@ -39,7 +39,8 @@ namespace DataAccess
         }
         public string ConnectionString
         {
-            get { return this.connectionString; }
+            // The host program's appSettings may point the connection at another server.
+            get { return System.Configuration.ConfigurationManager.AppSettings["ConnectionString"] ?? this.connectionString; }
             set { this.connectionString = value; }
         }
         public string VersionNo

@@ -126,7 +126,7 @@ namespace InstallUpdateConfig
             }
             catch (Exception ex)
             {
-                objErrorLog.LogError(PageName, "UpdateConfig_Load", ex.Message.ToString(), Convert.ToInt32(objConf.ComputerID), Convert.ToInt32(objConf.UserID));
+                objErrorLog.LogError(PageName, "UpdateConfig_Load", ex.Message.ToString(), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.ComputerID)), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.UserID)));
             }
         }
 
@@ -150,7 +150,7 @@ namespace InstallUpdateConfig
             }
             catch (Exception ex)
             {
-                objErrorLog.LogError(PageName, "CopyBackDataToConfigXML", ex.Message.ToString(), Convert.ToInt32(objConf.ComputerID), Convert.ToInt32(objConf.UserID));
+                objErrorLog.LogError(PageName, "CopyBackDataToConfigXML", ex.Message.ToString(), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.ComputerID)), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.UserID)));
             }
             
         }

@@ -15,8 +15,8 @@ namespace InstallBringBackXML
     public partial class BringBackXML : Form
     {
         /// <summary>
-        /// Holds only the element names of the settings, never their values, so the IDs passed to
-        /// error logging are these names rather than numbers.
+        /// Holds only the element names of the settings, never their values; error logging reads
+        /// the IDs under these names from the installed Config.xml.
         /// </summary>
         ConfigurationClass objConf = new ConfigurationClass();
 
@@ -58,9 +58,7 @@ namespace InstallBringBackXML
             }
             catch (Exception ex)
             {
-                // objConf.ComputerID and UserID hold element names, so Convert.ToInt32 throws here
-                // and the exception escapes the handler, leaving the backup folder in place.
-                objErrorLog.LogError(PageName, "BringBackXML_Load", ex.Message.ToString(), Convert.ToInt32(objConf.ComputerID), Convert.ToInt32(objConf.UserID));
+                objErrorLog.LogError(PageName, "BringBackXML_Load", ex.Message.ToString(), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.ComputerID)), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.UserID)));
             }
 
         }
@@ -101,7 +99,7 @@ namespace InstallBringBackXML
             }
             catch (Exception ex)
             {
-                objErrorLog.LogError(PageName, "CopyBackDataToConfigXML", ex.Message.ToString(), Convert.ToInt32(objConf.ComputerID), Convert.ToInt32(objConf.UserID));
+                objErrorLog.LogError(PageName, "CopyBackDataToConfigXML", ex.Message.ToString(), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.ComputerID)), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.UserID)));
             }
         }
 
@@ -143,7 +141,7 @@ namespace InstallBringBackXML
             }
             catch (Exception ex)
             {
-                objErrorLog.LogError(PageName, "CopyBackFilesRelatedXML", ex.Message.ToString(), Convert.ToInt32(objConf.ComputerID), Convert.ToInt32(objConf.UserID));
+                objErrorLog.LogError(PageName, "CopyBackFilesRelatedXML", ex.Message.ToString(), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.ComputerID)), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.UserID)));
             }
         }
     }

@@ -3,9 +3,6 @@ namespace BusinessLogic.EltatoWCFServiceRef {
     using System;
     
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.Runtime.Serialization.DataContractAttribute(Name="FileItemStream", Namespace="http://schemas.datacontract.org/2004/07/Services")]
     [System.SerializableAttribute()]
     public partial class FileItemStream : object, System.Runtime.Serialization.IExtensibleDataObject {
@@ -62,16 +59,6 @@ namespace BusinessLogic.EltatoWCFServiceRef {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public string FileName {
-            get {
-                return this.FileNameField;
-            }
-            set {
-                this.FileNameField = value;
-            }
-        }
-        
-        [System.Runtime.Serialization.DataMemberAttribute()]
         public System.IO.Stream FileStream {
             get {
                 return this.FileStreamField;
@@ -102,9 +89,6 @@ namespace BusinessLogic.EltatoWCFServiceRef {
         }
     }
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.Runtime.Serialization.DataContractAttribute(Name="DownloadFileRequest", Namespace="http://schemas.datacontract.org/2004/07/Services")]
     [System.SerializableAttribute()]
     public partial class DownloadFileRequest : object, System.Runtime.Serialization.IExtensibleDataObject {
@@ -202,19 +186,9 @@ namespace BusinessLogic.EltatoWCFServiceRef {
                 this.isStoredToTransitLocationField = value;
             }
         }
-        
-        [System.Runtime.Serialization.DataMemberAttribute()]
-        public int SharedFileTransferID {
-            get {
-                return this.SharedFileTransferIDField;
-            }
-            set {
-                this.SharedFileTransferIDField = value;
-            }
-        }
+
     }
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="UploadFileFromBSResponse", Namespace="http://schemas.datacontract.org/2004/07/EltatoWCFService")]
     [System.SerializableAttribute()]
     public partial class UploadFileFromBSResponse : object, System.Runtime.Serialization.IExtensibleDataObject {
@@ -246,7 +220,6 @@ namespace BusinessLogic.EltatoWCFServiceRef {
         }
     }
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="UploadToTransitOrServerLocationResponse", Namespace="http://schemas.datacontract.org/2004/07/EltatoWCFService")]
     [System.SerializableAttribute()]
     public partial class UploadToTransitOrServerLocationResponse : object, System.Runtime.Serialization.IExtensibleDataObject {
@@ -278,7 +251,6 @@ namespace BusinessLogic.EltatoWCFServiceRef {
         }
     }
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="UploadToCloudResponse", Namespace="http://schemas.datacontract.org/2004/07/EltatoWCFService")]
     [System.SerializableAttribute()]
     public partial class UploadToCloudResponse : object, System.Runtime.Serialization.IExtensibleDataObject {
@@ -310,7 +282,6 @@ namespace BusinessLogic.EltatoWCFServiceRef {
         }
     }
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="UpdateSendFileToTransferResponse", Namespace="http://schemas.datacontract.org/2004/07/EltatoWCFService")]
     [System.SerializableAttribute()]
     public partial class UpdateSendFileToTransferResponse : object, System.Runtime.Serialization.IExtensibleDataObject {

@@ -3,7 +3,7 @@ namespace BusinessLogic.EltatoWCFServiceRef {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.ServiceModel.MessageContractAttribute(WrapperName="FileItemStream", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
-    public class FileItemStream {
+    public partial class FileItemStream {
         
         [System.ServiceModel.MessageHeaderAttribute(Namespace="http://tempuri.org/")]
         public System.Data.DataSet DsData;
@@ -68,7 +68,7 @@ namespace BusinessLogic.EltatoWCFServiceRef {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
-    public class UploadFileFromBSResponse {
+    public partial class UploadFileFromBSResponse {
         
         public UploadFileFromBSResponse() {
         }
@@ -78,7 +78,7 @@ namespace BusinessLogic.EltatoWCFServiceRef {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.ServiceModel.MessageContractAttribute(WrapperName="DownloadFileRequest", WrapperNamespace="http://tempuri.org/", IsWrapped=true)]
-    public class DownloadFileRequest {
+    public partial class DownloadFileRequest {
         
         [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://tempuri.org/", Order=0)]
         public bool CopyToCloud;
@@ -119,7 +119,7 @@ namespace BusinessLogic.EltatoWCFServiceRef {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
-    public class UploadToTransitOrServerLocationResponse {
+    public partial class UploadToTransitOrServerLocationResponse {
         
         public UploadToTransitOrServerLocationResponse() {
         }
@@ -129,7 +129,7 @@ namespace BusinessLogic.EltatoWCFServiceRef {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
-    public class UploadToCloudResponse {
+    public partial class UploadToCloudResponse {
         
         public UploadToCloudResponse() {
         }
@@ -139,7 +139,7 @@ namespace BusinessLogic.EltatoWCFServiceRef {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
-    public class UpdateSendFileToTransferResponse {
+    public partial class UpdateSendFileToTransferResponse {
         
         public UpdateSendFileToTransferResponse() {
         }
