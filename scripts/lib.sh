@@ -39,7 +39,7 @@ start_bg() {
 
 start_mariadb() {
   if ! mysqladmin ping >/dev/null 2>&1; then
-    (service mariadb start || service mysql start) >/dev/null 2>&1 || (mysqld_safe >/dev/null 2>&1 &)
+    (service mariadb start || service mysql start) >/dev/null 2>&1 || (setsid mysqld_safe >/dev/null 2>&1 &)
     local i; for i in $(seq 1 60); do mysqladmin ping >/dev/null 2>&1 && break; sleep 0.5; done
   fi
   mysql -e "CREATE DATABASE IF NOT EXISTS EltaTo;
