@@ -9,7 +9,7 @@ PORT_SQL=14330 PORT_S3=4569 PORT_DBWEB=8081 PORT_WCF=8082
 
 install_deps() {
   local need="" p
-  for p in mono-complete mono-xsp4 xvfb xauth mariadb-server; do
+  for p in mono-complete xvfb xauth mariadb-server; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
   done
   if [ -n "$need" ]; then

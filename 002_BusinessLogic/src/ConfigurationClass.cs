@@ -17,6 +17,24 @@ namespace BusinessLogic
         private string _computerid = "ComputerID";
         private string _mailid = "MailID";
         private string _eltaToPath = "EltaToPath";
+        // Files.xml FileItem elements.
+        private string _eventType = "EventType";
+        private string _newName = "NewName";
+        private string _oldName = "OldName";
+        private string _isFile = "IsFile";
+        // MyFiles.xml FileItem elements.
+        private string _fileName = "FileName";
+        private string _fileID = "FileID";
+        private string _fileSize = "FileSize";
+        private string _modifiedDate = "ModifiedDate";
+        // SharedFiles.xml FileItem elements.
+        private string _ownerFileID = "OwnerFileID";
+        private string _usercomputerID = "UserComputerID";
+        private string _filename = "FileName";
+        private string _isfile = "IsFile";
+        private string _myfile = "MyFile";
+        private string _blocked = "Blocked";
+        private string _xmlfileid = "XmlFileID";
 
         #endregion
 
@@ -40,6 +58,22 @@ namespace BusinessLogic
             string strPath = (new FileInfo(Assembly.GetExecutingAssembly().Location)).DirectoryName + @"\Config\Config.xml";
             XDocument xDoc = XDocument.Load(strPath);
             return xDoc.Root.Element(strName).Attribute("value").Value;
+        }
+
+        public string GetConfigValue(string strName, string strXMLLocation)
+        {
+            XDocument xDoc = XDocument.Load(strXMLLocation);
+            return xDoc.Root.Element(strName).Attribute("value").Value;
+        }
+
+        public string GetSharedFilesXMLPath()
+        {
+            return (new FileInfo(Assembly.GetExecutingAssembly().Location)).DirectoryName + @"\Config\SharedFiles.xml";
+        }
+
+        public string GetMyFilesXMLPath()
+        {
+            return (new FileInfo(Assembly.GetExecutingAssembly().Location)).DirectoryName + @"\Config\MyFiles.xml";
         }
 
         #endregion
@@ -74,6 +108,96 @@ namespace BusinessLogic
         {
             get { return _eltaToPath; }
             set { _eltaToPath = value; }
+        }
+
+        public string EventType
+        {
+            get { return _eventType; }
+            set { _eventType = value; }
+        }
+
+        public string NewName
+        {
+            get { return _newName; }
+            set { _newName = value; }
+        }
+
+        public string OldName
+        {
+            get { return _oldName; }
+            set { _oldName = value; }
+        }
+
+        public string IsFile
+        {
+            get { return _isFile; }
+            set { _isFile = value; }
+        }
+
+        public string FileName
+        {
+            get { return _fileName; }
+            set { _fileName = value; }
+        }
+
+        public string FileID
+        {
+            get { return _fileID; }
+            set { _fileID = value; }
+        }
+
+        public string FileSize
+        {
+            get { return _fileSize; }
+            set { _fileSize = value; }
+        }
+
+        public string ModifiedDate
+        {
+            get { return _modifiedDate; }
+            set { _modifiedDate = value; }
+        }
+
+        public string OwnerFileID
+        {
+            get { return _ownerFileID; }
+            set { _ownerFileID = value; }
+        }
+
+        public string UsercomputerID
+        {
+            get { return _usercomputerID; }
+            set { _usercomputerID = value; }
+        }
+
+        public string Filename
+        {
+            get { return _filename; }
+            set { _filename = value; }
+        }
+
+        public string Isfile
+        {
+            get { return _isfile; }
+            set { _isfile = value; }
+        }
+
+        public string Myfile
+        {
+            get { return _myfile; }
+            set { _myfile = value; }
+        }
+
+        public string Blocked
+        {
+            get { return _blocked; }
+            set { _blocked = value; }
+        }
+
+        public string Xmlfileid
+        {
+            get { return _xmlfileid; }
+            set { _xmlfileid = value; }
         }
         #endregion
     }

@@ -12,6 +12,7 @@ using System.Security;
 using System.Xml;
 using System.Reflection;
 using System.Management;
+using BusinessLogic;
 using SyncFilesService.DBWebService;
 using System.Xml.Linq;
 
@@ -477,7 +478,9 @@ namespace SyncFilesService
                                                       where ((string)elm.Element("FileName") == strFilePath || elm.Element("FileName").Value.StartsWith(strFilePath + "\\"))
                                                       select elm;
 
-                                        foreach (XElement elem in dbFiles)
+                                        // The matches are listed first: removing while the lazy
+                                        // query runs would end it after the first match.
+                                        foreach (XElement elem in dbFiles.ToList())
                                             elem.Remove();
                                         doc4.Save(objSharedFilesClass.GetXMLPath());
                                     }
