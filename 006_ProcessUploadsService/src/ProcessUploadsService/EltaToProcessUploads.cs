@@ -16,6 +16,7 @@ using ProcessUploadsService;
 using System.Xml.Linq;
 using CompressAndEncrypt;
 using SyncSharedFilesService.FileWatcherService;
+using BusinessLogic;
 
 namespace ProcessUploadsService
 {
@@ -96,8 +97,8 @@ namespace ProcessUploadsService
                         // Drops the trailing comma that every appended entry ends with, so
                         // "12,15," is sent as "12,15".
                         strFileRead = strFileRead.Substring(0, strFileRead.Length - 1);
-                        SyncSharedFilesService.EltatoWCFServiceRef.EltatoWCFServiceClient oEltatoWCFClient = new SyncSharedFilesService.EltatoWCFServiceRef.EltatoWCFServiceClient();
-                        int intResponse = oEltatoWCFClient.UpdateBSUploadStreamFailed(strFileRead);
+                        BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient oEltatoWCFClient = new BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient();
+                        oEltatoWCFClient.UpdateBSUploadStreamFailed(strFileRead);
                         oEltatoWCFClient.Close();
                         // The pending list is cleared only after the service call returns. If the
                         // call throws, the IDs stay and are retried on the next tick.
@@ -131,10 +132,10 @@ namespace ProcessUploadsService
                     }
                     if (blnIsFile)
                     {
-                        SyncSharedFilesService.EltatoWCFServiceRef.EltatoWCFServiceClient oEltatoWCFClient = new SyncSharedFilesService.EltatoWCFServiceRef.EltatoWCFServiceClient();
+                        BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient oEltatoWCFClient = new BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient();
                         // The server is told first, then the ID is recorded locally, so a crash
                         // during the download leaves the ID to be reported as failed on restart.
-                        int intResponse = oEltatoWCFClient.UpdateBSUploadStreamStarted(intFileUploadID);
+                        oEltatoWCFClient.UpdateBSUploadStreamStarted(intFileUploadID);
                         oEltatoWCFClient.Close();
                         File.AppendAllText(strUploadStreamStartedPath, intFileUploadID + ",");
                         // The download runs on a separate thread, so this method returns and
@@ -213,9 +214,9 @@ namespace ProcessUploadsService
         /// </summary>
         private  void UploadThread(string strPath, DataSet ds,int intFileUploadID)
         {
-            SyncSharedFilesService.EltatoWCFServiceRef.DownloadFileRequest reqDownload = new SyncSharedFilesService.EltatoWCFServiceRef.DownloadFileRequest();
-            SyncSharedFilesService.EltatoWCFServiceRef.EltatoWCFServiceClient objWcfClient = new SyncSharedFilesService.EltatoWCFServiceRef.EltatoWCFServiceClient();
-            SyncSharedFilesService.EltatoWCFServiceRef.FileItemStream response = new SyncSharedFilesService.EltatoWCFServiceRef.FileItemStream();
+            BusinessLogic.EltatoWCFServiceRef.DownloadFileRequest reqDownload = new BusinessLogic.EltatoWCFServiceRef.DownloadFileRequest();
+            BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient objWcfClient = new BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient();
+            BusinessLogic.EltatoWCFServiceRef.FileItemStream response = new BusinessLogic.EltatoWCFServiceRef.FileItemStream();
             try
             {
                 reqDownload.DsData = ds;
@@ -225,7 +226,7 @@ namespace ProcessUploadsService
 
                 reqDownload.Length = longlength;
 
-                response = objWcfClient.DownloadFileToBS(reqDownload);
+                response = ((BusinessLogic.EltatoWCFServiceRef.IEltatoWCFService)objWcfClient).DownloadFileToBS(reqDownload);
 
                 // A zero length means either a new file or an empty existing one. Both are opened
                 // with OpenOrCreate and written from offset 0.
