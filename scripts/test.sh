@@ -6,6 +6,8 @@ source "$(dirname "$0")/lib.sh"
 install_deps || exit 1
 build_all || exit 1
 trap stop_started EXIT
+# A fresh database numbers its rows anew: the stand-ins' stored objects go with the old one.
+rm -rf /tmp/eltato-wcf-storage "$RUN/s3"
 start_mariadb && load_schema fresh && start_all || exit 1
 dlls=()
 for p in "$ROOT"/tests/*/*.csproj; do

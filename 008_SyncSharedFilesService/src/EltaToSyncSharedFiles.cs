@@ -14,6 +14,8 @@ using BusinessLogic;
 
 namespace SyncSharedFilesService
 {
+    using EltatoWCFServiceRef = BusinessLogic.EltatoWCFServiceRef;
+
     partial class EltaToSyncSharedFiles : ServiceBase
     {
         private DBWebService.DBOperationsService objDBWebService = null;
@@ -872,7 +874,7 @@ namespace SyncSharedFilesService
             string strFullFolder = Path.GetFullPath(strFolder).TrimEnd('\\');
             string strFullPath = Path.GetFullPath(strPath).TrimEnd('\\');
             if (!strFullPath.Equals(strFullFolder, StringComparison.OrdinalIgnoreCase)
-                && !strFullPath.StartsWith(strFullFolder + "\\", StringComparison.OrdinalIgnoreCase))
+                && !strFullPath.StartsWith(strFullFolder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 throw new UnauthorizedAccessException("Path is outside the eltato: " + strPath);
             }
