@@ -95,6 +95,23 @@ namespace Tests
         }
 
         /// <summary>
+        /// Runs the service until the condition holds; fails with the computer's logged errors otherwise.
+        /// </summary>
+        public static void RunServiceUntil(string strDir, string strExe, int intComputerID, Func<bool> objCondition)
+        {
+            Process objService = StartService(strDir, strExe);
+            try
+            {
+                Xunit.Assert.True(WaitFor(objCondition), "the service did not get there; errors: " + string.Join(" | ",
+                    Query("SELECT ErrorMethod, ErrorMessage FROM ErrorLog WHERE ComputerID = @p0", intComputerID).ConvertAll(r => r[0] + ": " + r[1])));
+            }
+            finally
+            {
+                StopService(objService);
+            }
+        }
+
+        /// <summary>
         /// Waits until the condition holds, polling; false when the time ran out.
         /// </summary>
         public static bool WaitFor(Func<bool> objCondition, int intTimeoutMs = 60000)

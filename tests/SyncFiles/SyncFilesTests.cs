@@ -122,16 +122,7 @@ namespace Tests
 
         void RunUntil(Func<bool> objCondition)
         {
-            Process objService = TestSupport.StartService(strDir, "SyncFilesService.exe");
-            try
-            {
-                Assert.True(TestSupport.WaitFor(objCondition), "the service did not get there; errors: " + string.Join(" | ",
-                    TestSupport.Query("SELECT ErrorMethod, ErrorMessage FROM ErrorLog WHERE ComputerID = @p0", intComputerID).Select(r => r[0] + ": " + r[1])));
-            }
-            finally
-            {
-                TestSupport.StopService(objService);
-            }
+            TestSupport.RunServiceUntil(strDir, "SyncFilesService.exe", intComputerID, objCondition);
         }
 
         [Fact]
