@@ -1,6 +1,6 @@
 <%@ WebService Language="C#" Class="DBOperationsService" %>
-// Stand-in for the DB web service DBOperationsService (an ASMX service not in the repo), hosted by
-// xsp4: only the web methods the services 006, 007 and 008 call, each handing on to the
+// Stand-in for the DB web service DBOperationsService (an ASMX service not in the repo), served
+// through Host.cs: only the web methods the services 006, 007 and 008 call, each handing on to the
 // BusinessLogic method that does that work.
 using System;
 using System.Data;
