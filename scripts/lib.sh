@@ -3,6 +3,8 @@
 ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 RUN=/tmp/eltato-run
 mkdir -p "$RUN"
+# The ids of the stand-ins this command started: each command stops only its own.
+PIDS="$RUN/pids.$$"
 export MONO_IOMAP=all
 export AWS_ENDPOINT_URL_S3=http://127.0.0.1:4569
 PORT_SQL=14330 PORT_S3=4569 PORT_DBWEB=8081 PORT_WCF=8082
@@ -32,7 +34,7 @@ start_bg() {
   local name=$1 port=$2 i; shift 2
   port_open "$port" && return 0
   ( cd "$ROOT" && exec "$@" ) > "$RUN/$name.log" 2>&1 &
-  echo $! >> "$RUN/pids"
+  echo $! >> "$PIDS"
   for i in $(seq 1 120); do port_open "$port" && return 0; sleep 0.5; done
   echo "$name did not start on port $port; see $RUN/$name.log" >&2; return 1
 }
@@ -68,7 +70,7 @@ start_all() { start_mariadb && start_sqlserver && start_s3 && start_dbweb && sta
 # Stops what start_bg started (their process groups' children too).
 stop_started() {
   local p
-  [ -f "$RUN/pids" ] || return 0
-  for p in $(cat "$RUN/pids"); do pkill -TERM -P "$p" 2>/dev/null; kill -TERM "$p" 2>/dev/null; done
-  rm -f "$RUN/pids"
+  [ -f "$PIDS" ] || return 0
+  for p in $(cat "$PIDS"); do pkill -TERM -P "$p" 2>/dev/null; kill -TERM "$p" 2>/dev/null; done
+  rm -f "$PIDS"
 }

@@ -207,8 +207,10 @@ END$$
 -- 1 sets the cloud flag; 2 takes a file (a folder with what is under it) off the cloud and returns
 -- its row: IsFile, tocomputerid (its computer) and pathfromsharedfolder (the path below its
 -- EltaToPath); 3 moves every file of the computer to the new EltaToPath; 4 records a modified file's
--- size (KB) and date (007, and 006 for a downloaded file); 5 the file of the shared transfer
--- SharedFileTransferID (sent as @FileID) is on the cloud now; 6 a shared file changed on the computer
+-- size (KB) and date (007, and 006 for a downloaded file); 5 the shared transfer SharedFileTransferID
+-- (sent as @FileID) put its file at the receiving computer's cloud place ('\<ToComputerID>' + FullPath):
+-- that computer's row of it ('<EltaToPath>\EltaTo' + FullPath) is on the cloud now, the owner's row
+-- stays as it is; 6 a shared file changed on the computer
 -- ComputerID: its size and date are taken and it is queued to the other side (ChangeType 1).
 CREATE OR REPLACE PROCEDURE usp_Update_Files(p_QueryType INT, p_FileID INT, p_EltaToPath VARCHAR(500), p_ComputerID INT,
     p_AvailableOnCloud TINYINT(1), p_FileSize BIGINT, p_ModifiedDate DATETIME, p_EntryFrom INT)
@@ -234,8 +236,17 @@ BEGIN
         UPDATE Files SET FileSize = p_FileSize, ModifiedDate = p_ModifiedDate
         WHERE FileID = p_FileID AND (IFNULL(p_ComputerID, 0) = 0 OR ComputerID = p_ComputerID);
     ELSEIF p_QueryType = 5 THEN
-        UPDATE Files f JOIN SharedFilesTransfer t ON t.OwnerFileID = f.FileID SET f.AvailableOnCloud = 1
-        WHERE t.SharedFileTransferID = p_FileID;
+        SELECT CONCAT(IFNULL(c.EltaToPath, ''), '\\EltaTo', t.FullPath) INTO v_FileName
+        FROM SharedFilesTransfer t JOIN Computers c ON c.ComputerID = t.ToComputerID WHERE t.SharedFileTransferID = p_FileID;
+        UPDATE Files x JOIN SharedFilesTransfer t ON t.SharedFileTransferID = p_FileID AND x.ComputerID = t.ToComputerID
+        LEFT JOIN Files f ON f.FileID = t.OwnerFileID
+        SET x.AvailableOnCloud = 1, x.FileSize = f.FileSize, x.ModifiedDate = f.ModifiedDate
+        WHERE x.FileName = v_FileName AND x.IsDeleted = 0;
+        INSERT INTO Files (ComputerID, FileName, FolderPath, FileSize, ModifiedDate, EltaToPath, IsFile, AvailableOnCloud, CreatedDate)
+        SELECT t.ToComputerID, v_FileName, ufn_ParentPath(v_FileName), f.FileSize, f.ModifiedDate, c.EltaToPath, 1, 1, NOW()
+        FROM SharedFilesTransfer t JOIN Computers c ON c.ComputerID = t.ToComputerID LEFT JOIN Files f ON f.FileID = t.OwnerFileID
+        WHERE t.SharedFileTransferID = p_FileID
+          AND NOT EXISTS (SELECT 1 FROM Files x WHERE x.ComputerID = t.ToComputerID AND x.FileName = v_FileName AND x.IsDeleted = 0);
     ELSEIF p_QueryType = 6 THEN
         UPDATE Files SET FileSize = p_FileSize, ModifiedDate = p_ModifiedDate WHERE FileID = p_FileID;
         CALL usp_Insert_SharedFilesTransfer(1, p_FileID, p_ComputerID, 0, '', '', (SELECT IsFile FROM Files WHERE FileID = p_FileID), 0, 0, 1, NULL);

@@ -310,6 +310,7 @@ namespace SyncFilesService
                                         else
                                         {
                                             blnQCheckCreatedFile = QuickCreateAndRenameDeleteCheck(strFilesXmlLocation, strCreatedFilePath, el, doc1);
+                                            strCreatedFilePath = (string)el.Element(objConf.NewName);
                                         }
 
                                         if (blnQCheckCreatedFile == false)
@@ -539,7 +540,7 @@ namespace SyncFilesService
                 if (EventType == "Created")
                 {
                     var myFilesDoc = XDocument.Load(strMyFilesXMLPath);
-                    var recordsInMyFilesXml = from el in myFilesDoc.Elements("FileItem")
+                    var recordsInMyFilesXml = from el in myFilesDoc.Descendants("MyFiles").Elements("FileItem")
                                               where (int)el.Element("FileID") == FileID
                                               select el;
 
@@ -631,7 +632,8 @@ namespace SyncFilesService
                 }
 
                 CheckIfMyFilesXMLBlankAndWrite();
-                List<string> entries = Directory.GetFileSystemEntries(EltaToPath, "*.*", SearchOption.AllDirectories).ToList();
+                // The listed paths are brought to the form the rest of the code uses, "\" below EltaToPath.
+                List<string> entries = Directory.GetFileSystemEntries(EltaToPath, "*.*", SearchOption.AllDirectories).Select(e => EltaToPath + e.Substring(EltaToPath.Length).Replace(Path.DirectorySeparatorChar, '\\')).ToList();
                 // The list is walked from the back so RemoveAt does not shift entries still to be
                 // checked. Paths under owner folders are dropped unless MyFiles.xml already lists
                 // them.

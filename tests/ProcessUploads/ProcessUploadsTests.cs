@@ -122,9 +122,10 @@ namespace Tests
             NewInstall();
             byte[] arrData = RandomBytes(100000);
             File.WriteAllBytes(strEltaTo + "\\b.bin", arrData.Take(30000).ToArray());
-            Queue("\\b.bin", true, arrData);
+            int intUploadID = Queue("\\b.bin", true, arrData);
 
-            RunUntil(() => new FileInfo(strEltaTo + "\\b.bin").Length >= arrData.Length && Text("UploadStartedStreams.txt") == "");
+            // Not listed in MyFiles.xml, the downloaded file is still marked finished.
+            RunUntil(() => new FileInfo(strEltaTo + "\\b.bin").Length >= arrData.Length && Text("UploadStartedStreams.txt") == "" && Convert.ToInt32(Upload(intUploadID)[0]) == 1);
 
             Assert.True(SameBytes(strEltaTo + "\\b.bin", arrData));
         }

@@ -13,8 +13,8 @@ namespace Tests
     /// <summary>
     /// SyncFilesService (007) run as its user runs it: the built service under mono-service in its
     /// own copy of the install folder, with a user and computer registered through BusinessLogic
-    /// and the file-watcher queue in Config/Files.xml. On this platform a folder listing gives
-    /// "&lt;EltaToPath&gt;\EltaTo/a.txt", so the queued paths outside shared owner folders take that form.
+    /// and the file-watcher queue in Config/Files.xml. Paths take the code's own form,
+    /// "&lt;EltaToPath&gt;\EltaTo\a.txt", as the file watcher writes them here as on Windows.
     /// </summary>
     public class SyncFilesTests
     {
@@ -45,8 +45,8 @@ namespace Tests
 
         string Config(string strName) { return Path.Combine(strDir, "Config", strName); }
 
-        /// <summary>A path below the EltaTo folder as a folder listing gives it.</summary>
-        string Disk(string strRelative) { return strEltaTo + "/" + strRelative; }
+        /// <summary>A path below the EltaTo folder.</summary>
+        string Disk(string strRelative) { return strEltaTo + "\\" + strRelative; }
 
         static void WriteFile(string strPath, int intBytes) { File.WriteAllBytes(strPath, new byte[intBytes]); }
 
@@ -138,7 +138,8 @@ namespace Tests
             WriteFile(Disk("c.txt"), 1500);
             Directory.CreateDirectory(Disk("sub"));
             WriteFile(Disk("a2.txt"), 10);
-            QueueEvents(new[] { "Created", "", Disk("c.txt"), "1" }, new[] { "Created", "", Disk("sub"), "0" },
+            // The watcher may report one creation twice: MyFiles.xml lists it once (MyFile is a SingleOrDefault).
+            QueueEvents(new[] { "Created", "", Disk("c.txt"), "1" }, new[] { "Created", "", Disk("c.txt"), "1" }, new[] { "Created", "", Disk("sub"), "0" },
                 new[] { "Renamed", Disk("a.txt"), Disk("a2.txt"), "1" }, new[] { "Deleted", "", Disk("old"), "0" });
 
             RunUntil(() => QueueEmpty() && MyFile(Disk("c.txt")) != null && MyFile(Disk("old")) == null);
@@ -163,10 +164,15 @@ namespace Tests
             int[] arrIDs = NewOwnerFolder("0", new[] { "\\Docs\\Sub" }, "\\Docs", "\\Docs\\Sub", "\\Docs\\Sub\\c.txt", "\\Docs\\Gone", "\\Docs\\Gone\\g.txt");
             WriteFile(strOwner + "\\Docs\\new.txt", 2000);
             Directory.Move(strOwner + "\\Docs\\Sub", strOwner + "\\Docs\\Sub2");
+            // A file and a folder created and then renamed before the queue was read.
+            WriteFile(strOwner + "\\Docs\\Report.txt", 10);
+            Directory.CreateDirectory(strOwner + "\\Docs\\Reports");
             QueueEvents(new[] { "Created", "", strOwner + "\\Docs\\new.txt", "1" }, new[] { "Renamed", strOwner + "\\Docs\\Sub", strOwner + "\\Docs\\Sub2", "0" },
-                new[] { "Deleted", "", strOwner + "\\Docs\\Gone", "0" });
+                new[] { "Deleted", "", strOwner + "\\Docs\\Gone", "0" },
+                new[] { "Created", "", strOwner + "\\Docs\\New Text Document.txt", "1" }, new[] { "Renamed", strOwner + "\\Docs\\New Text Document.txt", strOwner + "\\Docs\\Report.txt", "1" },
+                new[] { "Created", "", strOwner + "\\Docs\\New folder", "0" }, new[] { "Renamed", strOwner + "\\Docs\\New folder", strOwner + "\\Docs\\Reports", "0" });
 
-            RunUntil(() => SharedFile(strOwner + "\\Docs\\new.txt") != null && SharedFile(strOwner + "\\Docs\\Gone") == null);
+            RunUntil(() => QueueEmpty() && SharedFile(strOwner + "\\Docs\\new.txt") != null && SharedFile(strOwner + "\\Docs\\Gone") == null);
 
             // The created file is stored in the owner's shared folder on the owner's computer.
             XElement xNew = SharedFile(strOwner + "\\Docs\\new.txt");
@@ -177,6 +183,12 @@ namespace Tests
             Assert.Equal(arrIDs[2].ToString(), (string)SharedFile(strOwner + "\\Docs\\Sub2\\c.txt").Element("OwnerFileID"));
             Assert.Null(SharedFile(strOwner + "\\Docs\\Sub"));
             Assert.Null(SharedFile(strOwner + "\\Docs\\Gone\\g.txt"));
+            // The created-then-renamed items reach the owner and SharedFiles.xml under their final names.
+            var dicOwner = ServerFiles(intOwnerComputerID);
+            foreach (string strName in new[] { "\\Docs\\Report.txt", "\\Docs\\Reports" })
+                Assert.Equal(dicOwner["C:\\Owner\\EltaTo" + strName][0].ToString(), (string)SharedFile(strOwner + strName).Element("OwnerFileID"));
+            Assert.DoesNotContain(dicOwner.Keys, k => k.Contains("New "));
+            Assert.DoesNotContain(XElement.Load(Config("SharedFiles.xml")).Elements("FileItem"), e => ((string)e.Element("FileName")).Contains("New "));
             var lstTransfers = TestSupport.Query("SELECT ToComputerID, FullPath, NewFullPath, ChangeType, IsFile, PrevFolderFileID FROM SharedFilesTransfer WHERE OwnerFileID = @p0 AND FromComputerID = @p1", arrIDs[1], intComputerID);
             Assert.Single(lstTransfers);
             Assert.Equal(new object[] { intOwnerComputerID, "\\Docs\\Sub", "\\Docs\\Sub2", 2, false, arrIDs[0] }.Select(o => o.ToString()), lstTransfers[0].Select(o => o.ToString()));
@@ -224,10 +236,24 @@ namespace Tests
             NewInstall();
             WriteFile(Disk("d.txt"), 10);
             ServerFile(intComputerID, Disk("gone.txt"), strEltaToPath, "1", DateTime.Now);
+            // A shared owner folder's items are not this user's own files; an own folder renamed
+            // keeps its items' FileIDs under the new path.
+            NewOwnerFolder("0", new string[0], "\\Docs");
+            WriteFile(strOwner + "\\Docs\\s1.txt", 10);
+            int intFolderID = ServerFile(intComputerID, Disk("f1"), strEltaToPath, "0", DateTime.Now);
+            int intInsideID = ServerFile(intComputerID, Disk("f1\\x.txt"), strEltaToPath, "1", DateTime.Now);
+            Directory.CreateDirectory(Disk("f2"));
+            WriteFile(Disk("f2\\x.txt"), 10);
+            QueueEvents(new[] { "Renamed", Disk("f1"), Disk("f2"), "0" });
+            string[] arrExpected = { Disk("d.txt"), Disk("f2"), Disk("f2\\x.txt") };
 
-            RunUntil(() => QueueEmpty() && ServerFiles(intComputerID).Keys.SequenceEqual(new[] { Disk("d.txt") }));
+            RunUntil(() => QueueEmpty() && ServerFiles(intComputerID).Keys.OrderBy(s => s, StringComparer.Ordinal).SequenceEqual(arrExpected));
 
             Assert.NotNull(MyFile(Disk("d.txt")));
+            Assert.DoesNotContain(XElement.Load(Config("MyFiles.xml")).Elements("FileItem"), e => ((string)e.Element("FileName")).Contains("Own (Shared)"));
+            Assert.Equal(new[] { intFolderID, intInsideID }, new[] { Disk("f2"), Disk("f2\\x.txt") }.Select(n => Convert.ToInt32(ServerFiles(intComputerID)[n][0])));
+            Assert.Equal(new[] { strEltaTo, Disk("f2") }, new[] { Disk("d.txt"), Disk("f2\\x.txt") }.Select(n => (string)TestSupport.Query(
+                "SELECT FolderPath FROM Files WHERE ComputerID = @p0 AND FileName = @p1 AND IsDeleted = 0", intComputerID, n)[0][0]));
         }
 
         [Fact]

@@ -224,6 +224,12 @@ namespace Tests
             Assert.Equal(arrN, File.ReadAllBytes(Transit(intToPat)));
             Assert.Equal(1, State(intToCloud)[1]);
             Assert.Equal(arrA, new AmazonCloudStorage().DownloadFile(0, "\\" + arrCloud[1] + "\\Docs\\a.txt", ""));
+            // That copy is recorded for the cloud subscriber's computer, not as the owner's file on the
+            // cloud: a later change of a.txt waits to be streamed to Sue.
+            Assert.Equal(0, Convert.ToInt32(TestSupport.Query("SELECT AvailableOnCloud FROM Files WHERE FileID = @p0", intA)[0][0]));
+            Assert.Equal(1, Convert.ToInt32(TestSupport.Query("SELECT AvailableOnCloud FROM Files WHERE ComputerID = @p0 AND FileName = @p1", arrCloud[1], "C:\\cy\\EltaTo\\Docs\\a.txt")[0][0]));
+            int intLater = Queue(intA, objMe.ComputerID, arrSue[1], true, 1);
+            Assert.Equal(new[] { 0, 0 }, TestSupport.Query("SELECT IsSent, FromCloud FROM SharedFilesTransfer WHERE SharedFileTransferID = @p0", intLater)[0].Select(o => Convert.ToInt32(o)));
         }
 
         [Fact]

@@ -313,8 +313,8 @@ namespace ProcessUploadsService
                 XElement myFiles = null;
                 myFiles=LoadXElementUsingFileStream(PDPath);
 
-                // Only files listed in MyFiles.xml get their size and date recorded and are marked
-                // finished. An unlisted file is written but its upload row is left unfinished.
+                // Only files listed in MyFiles.xml get their size and date recorded; every
+                // downloaded file is marked finished.
                 var selItems = myFiles.Elements("FileItem")
                      .Where(el => ((string)el.Element("FileName")) == strPath);
 
@@ -346,19 +346,19 @@ namespace ProcessUploadsService
                     {
                         objDBWebService = null;
                     }
-                    //update as download finished
 
-                    if (objDBWebService == null)
-                    {
-                        objDBWebService = new DBOperationsService();
-                    }
-                    objDBWebService.UpdateFileUpload(intFileUploadID, strPath, ds.Tables[0].Rows[0]["ServerPath"].ToString(), ds.Tables[0].Rows[0]["TransitUploadPath"].ToString());
+                }
+                //update as download finished
 
-                    if (objDBWebService != null)
-                    {
-                        objDBWebService = null;
-                    }
+                if (objDBWebService == null)
+                {
+                    objDBWebService = new DBOperationsService();
+                }
+                objDBWebService.UpdateFileUpload(intFileUploadID, strPath, ds.Tables[0].Rows[0]["ServerPath"].ToString(), ds.Tables[0].Rows[0]["TransitUploadPath"].ToString());
 
+                if (objDBWebService != null)
+                {
+                    objDBWebService = null;
                 }
 
 
