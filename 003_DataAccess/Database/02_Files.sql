@@ -216,6 +216,10 @@ CREATE OR REPLACE PROCEDURE usp_Update_Files(p_QueryType INT, p_FileID INT, p_El
     p_AvailableOnCloud TINYINT(1), p_FileSize BIGINT, p_ModifiedDate DATETIME, p_EntryFrom INT)
 BEGIN
     DECLARE v_FileName VARCHAR(1000);
+    DECLARE v_ToComputerID INT;
+    DECLARE v_EltaToPath VARCHAR(1000);
+    DECLARE v_FileSize BIGINT;
+    DECLARE v_ModifiedDate DATETIME;
     IF p_QueryType = 1 THEN
         UPDATE Files SET AvailableOnCloud = p_AvailableOnCloud WHERE FileID = p_FileID;
     ELSEIF p_QueryType = 2 THEN
@@ -236,17 +240,16 @@ BEGIN
         UPDATE Files SET FileSize = p_FileSize, ModifiedDate = p_ModifiedDate
         WHERE FileID = p_FileID AND (IFNULL(p_ComputerID, 0) = 0 OR ComputerID = p_ComputerID);
     ELSEIF p_QueryType = 5 THEN
-        SELECT CONCAT(IFNULL(c.EltaToPath, ''), '\\EltaTo', t.FullPath) INTO v_FileName
-        FROM SharedFilesTransfer t JOIN Computers c ON c.ComputerID = t.ToComputerID WHERE t.SharedFileTransferID = p_FileID;
-        UPDATE Files x JOIN SharedFilesTransfer t ON t.SharedFileTransferID = p_FileID AND x.ComputerID = t.ToComputerID
-        LEFT JOIN Files f ON f.FileID = t.OwnerFileID
-        SET x.AvailableOnCloud = 1, x.FileSize = f.FileSize, x.ModifiedDate = f.ModifiedDate
-        WHERE x.FileName = v_FileName AND x.IsDeleted = 0;
-        INSERT INTO Files (ComputerID, FileName, FolderPath, FileSize, ModifiedDate, EltaToPath, IsFile, AvailableOnCloud, CreatedDate)
-        SELECT t.ToComputerID, v_FileName, ufn_ParentPath(v_FileName), f.FileSize, f.ModifiedDate, c.EltaToPath, 1, 1, NOW()
+        SELECT t.ToComputerID, c.EltaToPath, CONCAT(IFNULL(c.EltaToPath, ''), '\\EltaTo', t.FullPath), f.FileSize, f.ModifiedDate
+        INTO v_ToComputerID, v_EltaToPath, v_FileName, v_FileSize, v_ModifiedDate
         FROM SharedFilesTransfer t JOIN Computers c ON c.ComputerID = t.ToComputerID LEFT JOIN Files f ON f.FileID = t.OwnerFileID
-        WHERE t.SharedFileTransferID = p_FileID
-          AND NOT EXISTS (SELECT 1 FROM Files x WHERE x.ComputerID = t.ToComputerID AND x.FileName = v_FileName AND x.IsDeleted = 0);
+        WHERE t.SharedFileTransferID = p_FileID;
+        UPDATE Files SET AvailableOnCloud = 1, FileSize = v_FileSize, ModifiedDate = v_ModifiedDate
+        WHERE ComputerID = v_ToComputerID AND FileName = v_FileName AND IsDeleted = 0;
+        IF v_ToComputerID IS NOT NULL AND NOT EXISTS (SELECT 1 FROM Files WHERE ComputerID = v_ToComputerID AND FileName = v_FileName AND IsDeleted = 0) THEN
+            INSERT INTO Files (ComputerID, FileName, FolderPath, FileSize, ModifiedDate, EltaToPath, IsFile, AvailableOnCloud, CreatedDate)
+            VALUES (v_ToComputerID, v_FileName, ufn_ParentPath(v_FileName), v_FileSize, v_ModifiedDate, v_EltaToPath, 1, 1, NOW());
+        END IF;
     ELSEIF p_QueryType = 6 THEN
         UPDATE Files SET FileSize = p_FileSize, ModifiedDate = p_ModifiedDate WHERE FileID = p_FileID;
         CALL usp_Insert_SharedFilesTransfer(1, p_FileID, p_ComputerID, 0, '', '', (SELECT IsFile FROM Files WHERE FileID = p_FileID), 0, 0, 1, NULL);
