@@ -44,13 +44,14 @@ try
 						MoveXMLFile(strXMLFiles);
 					}
 					// Reached only if every file copied; on an error the exception is logged and
-					// the hidden form keeps running.
+					// the hidden form exits there.
 					Application.Exit();
 				}
 				catch(Exception err)
 				{
 
 					objErrorLog.LogError(PageName, "MoveXML_Load", err.Message.ToString(), Convert.ToInt32(objConf.GetConfigValue(objConf.ComputerID)), Convert.ToInt32(objConf.GetConfigValue(objConf.UserID)));
+					Application.Exit();
 				}
 }
 private void MoveXMLFile (string strXMLFile)
@@ -66,9 +67,6 @@ try
 					{
 						if(!Directory.Exists(strDestinationFolder))
 							Directory.CreateDirectory(strDestinationFolder);
-						// Deleting first means an existing copy is always replaced.
-						if(File.Exists(strDestinationPath))
-							File.Delete(strDestinationPath);
 						byte[] buffer1;
                         using (FileStream Fs = new FileStream(strSourcePath, FileMode.Open, FileAccess.Read))
 						{
@@ -79,6 +77,10 @@ try
 							Fs.Read(buffer1, 0, iFsLength);
 							Fs.Close();
 						}
+						// Deleted only once the source is read, so a failed read keeps the existing copy;
+						// an existing copy is always replaced.
+						if(File.Exists(strDestinationPath))
+							File.Delete(strDestinationPath);
                         using (FileStream fs = new FileStream(strDestinationPath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
 						{
                             fs.Write(buffer1, 0, buffer1.Length);

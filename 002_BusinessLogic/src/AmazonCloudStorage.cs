@@ -47,6 +47,7 @@ namespace BusinessLogic
         #region File operations
         public void UploadFile(int intComputerID, string strFullPath, string strCloudPath, byte[] FileBytes)
         {
+            IEltatoWCFService Service = null;
             try
             {
                 FileItemStream fileItemStream = new FileItemStream();
@@ -57,10 +58,11 @@ namespace BusinessLogic
                 // The whole file is wrapped in memory and sent to the transfer service as the
                 // streamed message body. intComputerID is not used.
                 fileItemStream.FileByteStream = new MemoryStream(FileBytes);
-                IEltatoWCFService Service = new EltatoWCFServiceRef.EltatoWCFServiceClient();
+                Service = new EltatoWCFServiceRef.EltatoWCFServiceClient();
                 Service.UploadToCloud(fileItemStream);
+                ((ICommunicationObject)Service).Close();
             }
-            catch (Exception ex) { throw ex; }
+            catch (Exception ex) { if (Service != null) ((ICommunicationObject)Service).Abort(); throw ex; }
             finally { this.DisposeAmazonS3Client(); }
         }
 
@@ -70,25 +72,27 @@ namespace BusinessLogic
             {
                 // TransferUtility gets its own client here, so this.client is not used. The
                 // finally block only clears the field.
-                TransferUtility transferUtility = new TransferUtility(new AmazonS3Client(AWS_ACCESS_KEY, AWS_SECRET_KEY, RegionEndpoint.USEast1));
-                
-                // Object keys are the root folder name, then the full path with the cloud path
-                // removed, with backslashes turned into forward slashes. Example: full
-                // "C:\b\x\f.txt", cloud "C:\b" and root "r/" give "r//x/f.txt". The root is joined
-                // without a separator, so any "/" must already be part of the stored name.
-                string strUploadKey = RemoveCloudPathFromFullPath(strFullPath, strCloudPath);
-                strUploadKey = strUploadKey.Replace("\\", "/");
-                
-                TransferUtilityUploadRequest transferUtilityUploadRequest = new TransferUtilityUploadRequest
+                using (TransferUtility transferUtility = new TransferUtility(AWS_ACCESS_KEY, AWS_SECRET_KEY, RegionEndpoint.USEast1))
                 {
-                    BucketName = strBucketName,
-                    InputStream = FileByteStream,
-                    StorageClass = S3StorageClass.Standard,
-                    PartSize = 6291456, // 6 MB.
-                    Key = strRootFolderName + strUploadKey,
-                    CannedACL = S3CannedACL.BucketOwnerFullControl
-                };
-                transferUtility.Upload(transferUtilityUploadRequest);
+                
+                    // Object keys are the root folder name, then the full path with the cloud path
+                    // removed, with backslashes turned into forward slashes. Example: full
+                    // "C:\b\x\f.txt", cloud "C:\b" and root "r/" give "r//x/f.txt". The root is joined
+                    // without a separator, so any "/" must already be part of the stored name.
+                    string strUploadKey = RemoveCloudPathFromFullPath(strFullPath, strCloudPath);
+                    strUploadKey = strUploadKey.Replace("\\", "/");
+                
+                    TransferUtilityUploadRequest transferUtilityUploadRequest = new TransferUtilityUploadRequest
+                    {
+                        BucketName = strBucketName,
+                        InputStream = FileByteStream,
+                        StorageClass = S3StorageClass.Standard,
+                        PartSize = 6291456, // 6 MB.
+                        Key = strRootFolderName + strUploadKey,
+                        CannedACL = S3CannedACL.BucketOwnerFullControl
+                    };
+                    transferUtility.Upload(transferUtilityUploadRequest);
+                }
             }
             catch (Exception ex) { throw ex; }
             finally { this.DisposeAmazonS3Client(); }
@@ -98,23 +102,24 @@ namespace BusinessLogic
         {
             try
             {
-                TransferUtility transferUtility = new TransferUtility(new AmazonS3Client(AWS_ACCESS_KEY, AWS_SECRET_KEY, RegionEndpoint.USEast1));
-
-                string strUploadKey = RemoveCloudPathFromFullPath(strFullPath, strCloudPath);
-                strUploadKey = strUploadKey.Replace("\\", "/");
-
-                TransferUtilityUploadRequest transferUtilityUploadRequest = new TransferUtilityUploadRequest
+                using (TransferUtility transferUtility = new TransferUtility(AWS_ACCESS_KEY, AWS_SECRET_KEY, RegionEndpoint.USEast1))
                 {
-                    BucketName = strBucketName,
+                    string strUploadKey = RemoveCloudPathFromFullPath(strFullPath, strCloudPath);
+                    strUploadKey = strUploadKey.Replace("\\", "/");
+
+                    TransferUtilityUploadRequest transferUtilityUploadRequest = new TransferUtilityUploadRequest
+                    {
+                        BucketName = strBucketName,
                     
-                    FilePath = strTransitFilePath,                      
+                        FilePath = strTransitFilePath,                      
                     
-                    StorageClass = S3StorageClass.Standard,
-                    PartSize = 6291456, // 6 MB.
-                    Key = strRootFolderName + strUploadKey,
-                    CannedACL = S3CannedACL.BucketOwnerFullControl
-                };
-                transferUtility.Upload(transferUtilityUploadRequest);
+                        StorageClass = S3StorageClass.Standard,
+                        PartSize = 6291456, // 6 MB.
+                        Key = strRootFolderName + strUploadKey,
+                        CannedACL = S3CannedACL.BucketOwnerFullControl
+                    };
+                    transferUtility.Upload(transferUtilityUploadRequest);
+                }
             }
             catch (Exception ex) { throw ex; }
             finally { this.DisposeAmazonS3Client(); }
@@ -126,7 +131,7 @@ namespace BusinessLogic
             try
             {
                 InitialiseAmazonS3Client();
-                // Returns an empty array, not null, when no key has this prefix.
+                // Returns an empty array, not null, when no object has this key.
                 Byte[] bStreamArrary = new Byte[0];
                 String strDownloadKey = RemoveCloudPathFromFullPath(strFullPath, strCloudPath);
                 strDownloadKey = strDownloadKey.Replace("\\", "/");
@@ -136,7 +141,7 @@ namespace BusinessLogic
                     Prefix = strRootFolderName + strDownloadKey
                 };
                 var response = client.ListObjects(list);
-                if (response.S3Objects.Count > 0)
+                if (response.S3Objects.Any(o => o.Key == strRootFolderName + strDownloadKey))
                 {
                     GetObjectRequest GReq = new GetObjectRequest
                     {
@@ -175,9 +180,9 @@ namespace BusinessLogic
                     Prefix = strRootFolderName + strKey
                 };
                 var response = client.ListObjects(list);
-                // This check is prefix-based, not an exact key match: it returns true when only a
-                // longer key such as "a.txtx" or a folder "a.txt/" exists.
-                if (response.S3Objects.Count > 0)
+                // The listing is prefix-based; only an object with exactly this key counts, not a
+                // longer key such as "a.txtx" or a folder "a.txt/".
+                if (response.S3Objects.Any(o => o.Key == strRootFolderName + strKey))
                 {
                     bFileExists = true;
                 }
@@ -277,10 +282,10 @@ namespace BusinessLogic
                     Prefix = strRootFolderName + strOldKey
                 };
                 var response = client.ListObjects(list);
-                // The prefix check can pass on a longer key alone, in which case CopyObject on the
-                // exact old key throws. The copy runs before the delete, so a failed copy leaves
-                // the old object in place.
-                if (response.S3Objects.Count > 0)
+                // Only an object with exactly the old key is copied, not a longer key that shares
+                // its prefix. The copy runs before the delete, so a failed copy leaves the old
+                // object in place.
+                if (response.S3Objects.Any(o => o.Key == strRootFolderName + strOldKey))
                 {
                     CopyObjectRequest request = new CopyObjectRequest
                     {

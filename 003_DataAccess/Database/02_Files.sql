@@ -175,7 +175,7 @@ END$$
 -- 5 the same for the computer's owner UserID, 6 one file, 7 one file even if deleted,
 -- 8 the computer's folders stored as shared folder paths, 9 the files in the comma list FileIDs.
 CREATE OR REPLACE PROCEDURE usp_Select_Files(p_QueryType INT, p_ComputerID INT, p_UserID INT, p_FolderPath VARCHAR(1000),
-    p_FileID INT, p_FileIDs VARCHAR(1000))
+    p_FileID INT, p_FileIDs TEXT)
 BEGIN
     IF p_QueryType = 1 THEN
         SELECT FileID, FileName, DATE_FORMAT(ModifiedDate, '%d%m%Y%H%i%s') AS ModifiedDate, FileSize, IsFile

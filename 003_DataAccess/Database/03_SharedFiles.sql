@@ -329,7 +329,7 @@ END$$
 -- 1: the shares of the files p_SelectFileIDs (comma-separated); 2: the shares waiting for the mail
 -- id p_ToMailID. Rows: ShareFileMapID, MailID, FileID, FileName, IsFile, ComputerID and
 -- OwnerUserID/OwnerNickName of the file's computer, IsDone.
-CREATE OR REPLACE PROCEDURE usp_Select_ShareFileMap(p_QueryType INT, p_SelectFileIDs VARCHAR(1000), p_ToMailID VARCHAR(500))
+CREATE OR REPLACE PROCEDURE usp_Select_ShareFileMap(p_QueryType INT, p_SelectFileIDs TEXT, p_ToMailID VARCHAR(500))
 BEGIN
     SELECT s.ShareFileMapID, s.MailID, s.FileID, f.FileName, f.IsFile, f.ComputerID, ou.UserID AS OwnerUserID,
            ou.NickName AS OwnerNickName, s.IsDone

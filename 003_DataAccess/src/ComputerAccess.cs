@@ -215,8 +215,8 @@ namespace DataAccess
                 sqlConn.Dispose();
                 // The adapter and command are disposed after the connection. This is the only
                 // method in this class that disposes them.
-                objDataAdapter.Dispose();
-                objCommand.Dispose();
+                if (objDataAdapter != null) objDataAdapter.Dispose();
+                if (objCommand != null) objCommand.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
 

@@ -63,8 +63,8 @@ namespace DataAccess
                 sqlConn.Dispose();
                 // Here the adapter is disposed before the command. The order does not matter,
                 // because neither depends on the other once Fill has returned.
-                objSqlDataAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
 
             }
@@ -115,8 +115,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlDataAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
 
             }
@@ -166,8 +166,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlDataAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
 
             }
@@ -218,8 +218,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlDataAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
 
             }
@@ -263,7 +263,7 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
 
             }
@@ -308,8 +308,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlDataAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
 
             }
@@ -359,8 +359,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlDataAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
 
             }

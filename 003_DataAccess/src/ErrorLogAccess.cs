@@ -13,42 +13,47 @@ namespace DataAccess
         public DataConnection objDataConnect = null;
 
         /// <summary>
-        /// No try or finally here. The cleanup steps below run only when Open and ExecuteNonQuery
-        /// return normally, and an exception passes straight to the caller.
+        /// The cleanup steps in finally run whether or not Open and ExecuteNonQuery succeed; an
+        /// exception passes on to the caller.
         /// </summary>
         public void Exec_Usp_Insert_LogError(int QueryType, string ErrorClass, string ErrorMethod, string ErrorMessage, int ComputerID, int UserID)
         {
             SqlCommand objSqlCommand;
             
-            if (objDataConnect == null)
+            try
             {
-                objDataConnect = new DataConnection();
-            }
-            sqlConn = objDataConnect.GetSqlConnection();
-            sqlConn.Open();
+                if (objDataConnect == null)
+                {
+                    objDataConnect = new DataConnection();
+                }
+                sqlConn = objDataConnect.GetSqlConnection();
+                sqlConn.Open();
 
-            objSqlCommand = new SqlCommand("usp_Insert_LogError", sqlConn);
-            objSqlCommand.CommandType = CommandType.StoredProcedure;
-            objSqlCommand.Parameters.Add("@QueryType", SqlDbType.Int).Value = QueryType;
-            // ErrorClass and ErrorMethod are cut to 100 characters, and ErrorMessage to 500,
-            // before sending.
-            objSqlCommand.Parameters.Add("@ErrorClass", SqlDbType.VarChar,100).Value = ErrorClass;
-            objSqlCommand.Parameters.Add("@ErrorMethod", SqlDbType.VarChar,100).Value = ErrorMethod;
-            objSqlCommand.Parameters.Add("@ErrorMessage", SqlDbType.VarChar,500).Value = ErrorMessage;
-            objSqlCommand.Parameters.Add("@ComputerID", SqlDbType.Int).Value = ComputerID;
-            objSqlCommand.Parameters.Add("@UserID", SqlDbType.Int).Value = UserID;
-            objSqlCommand.ExecuteNonQuery();
-            
-            if (objDataConnect != null)
-            {
-                objDataConnect = null;
+                objSqlCommand = new SqlCommand("usp_Insert_LogError", sqlConn);
+                objSqlCommand.CommandType = CommandType.StoredProcedure;
+                objSqlCommand.Parameters.Add("@QueryType", SqlDbType.Int).Value = QueryType;
+                // ErrorClass and ErrorMethod are cut to 100 characters, and ErrorMessage to 500,
+                // before sending.
+                objSqlCommand.Parameters.Add("@ErrorClass", SqlDbType.VarChar,100).Value = ErrorClass;
+                objSqlCommand.Parameters.Add("@ErrorMethod", SqlDbType.VarChar,100).Value = ErrorMethod;
+                objSqlCommand.Parameters.Add("@ErrorMessage", SqlDbType.VarChar,500).Value = ErrorMessage;
+                objSqlCommand.Parameters.Add("@ComputerID", SqlDbType.Int).Value = ComputerID;
+                objSqlCommand.Parameters.Add("@UserID", SqlDbType.Int).Value = UserID;
+                objSqlCommand.ExecuteNonQuery();
             }
-            if (sqlConn.State == ConnectionState.Open)
+            finally
             {
-                sqlConn.Close();
+                if (objDataConnect != null)
+                {
+                    objDataConnect = null;
+                }
+                if (sqlConn.State == ConnectionState.Open)
+                {
+                    sqlConn.Close();
+                }
+                sqlConn.Dispose();
+                System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
             }
-            sqlConn.Dispose();
-            System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
         }
            
     }

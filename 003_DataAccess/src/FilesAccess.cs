@@ -77,8 +77,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                sqlCommand.Dispose();
-                sqlAdapter.Dispose();
+                if (sqlCommand != null) sqlCommand.Dispose();
+                if (sqlAdapter != null) sqlAdapter.Dispose();
                 // ClearPool empties the pool for this connection string. The next open of the same
                 // string therefore starts a new physical connection.
                 SqlConnection.ClearPool(sqlConn);
@@ -129,8 +129,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                sqlCommand.Dispose();
-                sqlAdapter.Dispose();
+                if (sqlCommand != null) sqlCommand.Dispose();
+                if (sqlAdapter != null) sqlAdapter.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -162,9 +162,9 @@ namespace DataAccess
                 sqlCommand.Parameters.Add("@FolderPath", SqlDbType.VarChar,1000).Value = FolderPath;
                 sqlCommand.Parameters.Add("@FileID", SqlDbType.Int).Value = FileID;
                 // FileIDs is a string, which lets many IDs go in one call. Its separator format is
-                // set by the procedure, and it is cut to 1000 characters like FolderPath. The
+                // set by the procedure, and it is sent whole (varchar(max)). The
                 // default empty string is sent as an empty value, not as NULL.
-                sqlCommand.Parameters.Add("@FileIDs", SqlDbType.VarChar, 1000).Value = FileIDs;
+                sqlCommand.Parameters.Add("@FileIDs", SqlDbType.VarChar, -1).Value = FileIDs;
                 // 100000 s is about 27.8 hours, so a slow query here is effectively never timed
                 // out by the client.
                 sqlCommand.CommandTimeout = 100000;
@@ -247,7 +247,7 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                sQlAdapter.Dispose();
+                if (sQlAdapter != null) sQlAdapter.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -786,8 +786,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                sqlCommand.Dispose();
-                sqlAdapter.Dispose();
+                if (sqlCommand != null) sqlCommand.Dispose();
+                if (sqlAdapter != null) sqlAdapter.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -836,8 +836,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                sqlCommand.Dispose();
-                sqlAdapter.Dispose();
+                if (sqlCommand != null) sqlCommand.Dispose();
+                if (sqlAdapter != null) sqlAdapter.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -889,8 +889,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                sqlCommand.Dispose();
-                sqlAdapter.Dispose();
+                if (sqlCommand != null) sqlCommand.Dispose();
+                if (sqlAdapter != null) sqlAdapter.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }

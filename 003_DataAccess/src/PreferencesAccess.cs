@@ -61,8 +61,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
-                objAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
+                if (objAdapter != null) objAdapter.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -117,7 +117,7 @@ namespace DataAccess
                 }
                 // Close, Dispose and ClearPool run whether the update succeeded or failed.
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }

@@ -63,8 +63,8 @@ namespace DataAccess
                 sqlConn.Dispose();
                 // The command and adapter are disposed here as well as the connection, unlike the
                 // other access classes, which dispose only the connection.
-                objCommand.Dispose();
-                objDataAdapter.Dispose();
+                if (objCommand != null) objCommand.Dispose();
+                if (objDataAdapter != null) objDataAdapter.Dispose();
                 // Clearing the pool after Dispose means every dashboard call pays for a fresh
                 // physical login.
                 SqlConnection.ClearPool(sqlConn);
@@ -113,7 +113,7 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objCommand.Dispose();
+                if (objCommand != null) objCommand.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -159,8 +159,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objDataAdapter.Dispose();
-                objCommand.Dispose();
+                if (objDataAdapter != null) objDataAdapter.Dispose();
+                if (objCommand != null) objCommand.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
 
@@ -206,8 +206,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objDataAdapter.Dispose();
-                objCommand.Dispose();
+                if (objDataAdapter != null) objDataAdapter.Dispose();
+                if (objCommand != null) objCommand.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }

@@ -245,8 +245,8 @@ namespace DataAccess
 
 
         /// <summary>
-        /// Looks up share mappings for a list of file IDs in one string. The list is capped at 1000
-        /// characters, so a longer list is truncated and the trailing IDs may be cut mid-number.
+        /// Looks up share mappings for a list of file IDs in one string, sent whole whatever its
+        /// length.
         /// </summary>
         public DataSet Exec_usp_SelectShareFileMap(int QueryType, string FileIDs, string ToMailID = "")
         {
@@ -262,7 +262,7 @@ namespace DataAccess
                 objCommand = new SqlCommand("usp_Select_ShareFileMap", sqlConn);
                 objCommand.CommandType = CommandType.StoredProcedure;
                 objCommand.Parameters.Add("QueryType", SqlDbType.Int).Value = QueryType;
-                objCommand.Parameters.Add("@SelectFileIDs", SqlDbType.VarChar, 1000).Value = FileIDs;
+                objCommand.Parameters.Add("@SelectFileIDs", SqlDbType.VarChar, -1).Value = FileIDs;
                 // ToMailID defaults to an empty string. The procedure receives '' rather than NULL
                 // when no recipient is given.
                 objCommand.Parameters.Add("@ToMailID", SqlDbType.VarChar, 500).Value = ToMailID;

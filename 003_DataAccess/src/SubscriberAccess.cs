@@ -67,8 +67,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
-                objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
                 // Empties the connection pool for this connection string. The next call therefore
                 // opens a new physical connection instead of reusing a pooled one.
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
@@ -124,8 +124,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
-                objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -175,8 +175,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
-                objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
             }
         }   
@@ -220,7 +220,7 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -269,8 +269,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
-                objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -320,8 +320,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
-                objSqlDataAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
+                if (objSqlDataAdapter != null) objSqlDataAdapter.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -359,7 +359,7 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objSqlCommand.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 System.Data.SqlClient.SqlConnection.ClearPool(sqlConn);
             }
         }   

@@ -88,8 +88,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objAdapter != null) objAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 // ClearPool empties the pool for this connection string, which also affects other
                 // connections that use the same string.
                 SqlConnection.ClearPool(sqlConn);
@@ -206,8 +206,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objAdapter != null) objAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -269,8 +269,8 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                objAdapter.Dispose();
-                objSqlCommand.Dispose();
+                if (objAdapter != null) objAdapter.Dispose();
+                if (objSqlCommand != null) objSqlCommand.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }

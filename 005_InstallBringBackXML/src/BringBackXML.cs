@@ -59,6 +59,7 @@ namespace InstallBringBackXML
             catch (Exception ex)
             {
                 objErrorLog.LogError(PageName, "BringBackXML_Load", ex.Message.ToString(), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.ComputerID)), Convert.ToInt32(new BusinessLogic.ConfigurationClass().GetConfigValue(objConf.UserID)));
+                System.Windows.Forms.Application.Exit();
             }
 
         }
@@ -116,9 +117,6 @@ namespace InstallBringBackXML
                 if (File.Exists(TempFile))
                 {
                     byte[] b;
-                    // The old file is deleted before the backup is read, so a failed read leaves
-                    // no file at this path.
-                    if (File.Exists(strNewXMLFile)) File.Delete(strNewXMLFile);
                     using (FileStream fs = new FileStream(TempFile, FileMode.Open, FileAccess.Read))
                     {
                         // Convert.ToInt32 throws for files over 2 GB, which the catch below only
@@ -130,6 +128,9 @@ namespace InstallBringBackXML
                         fs.Read(b, 0, filelength);
                         fs.Close();
                     }
+                    // The old file is deleted only after the backup is read, so a failed read
+                    // leaves it in place.
+                    if (File.Exists(strNewXMLFile)) File.Delete(strNewXMLFile);
                     using (FileStream fs = new FileStream(strNewXMLFile, FileMode.Create, FileAccess.Write))
                     {
                         fs.Write(b, 0, b.Length);

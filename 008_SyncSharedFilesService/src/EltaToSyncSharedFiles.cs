@@ -31,6 +31,9 @@ namespace SyncSharedFilesService
         private string strMyFilesXMLPath = new System.IO.FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\MyFiles.xml";
         private string strSendSharedStartedPath = new System.IO.FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\SharedSendStarted.txt";
         private string strReceiveSharedStartedPath = new System.IO.FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\SharedReceiveStarted.txt";
+        // The timer thread and the send and receive threads read and rewrite the started and
+        // pending lists one at a time.
+        private readonly object objListLock = new object();
         private string AWS_ACCESS_KEY = new DataAccess.InitializationAccess().AWS_ACCESS_KEY;
         private string AWS_SECRET_KEY = new DataAccess.InitializationAccess().AWS_SECRET_KEY;
         public string strBucketName = new DataAccess.InitializationAccess().strBucketName;
@@ -145,28 +148,31 @@ namespace SyncSharedFilesService
                     }
                 }
 
-                if (File.Exists(strPendingSendStreamPath))
+                lock (objListLock)
                 {
-                    string AllFileTransferIds = File.ReadAllText(strPendingSendStreamPath);
-                    if (AllFileTransferIds.Trim().Length != 0)
+                    if (File.Exists(strPendingSendStreamPath))
                     {
-                        AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
-                        EltatoWCFServiceRef.IEltatoWCFService objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
-                        objService.UpdateBSSendStreamFailed(AllFileTransferIds);
-                        ((ICommunicationObject)objService).Close();
-                        File.WriteAllText(strPendingSendStreamPath, "");
+                        string AllFileTransferIds = File.ReadAllText(strPendingSendStreamPath);
+                        if (AllFileTransferIds.Trim().Length != 0)
+                        {
+                            AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
+                            EltatoWCFServiceRef.IEltatoWCFService objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
+                            objService.UpdateBSSendStreamFailed(AllFileTransferIds);
+                            ((ICommunicationObject)objService).Close();
+                            File.WriteAllText(strPendingSendStreamPath, "");
+                        }
                     }
-                }
-                if (File.Exists(strPendingReceiveStreamPath))
-                {
-                    string AllFileTransferIds = File.ReadAllText(strPendingReceiveStreamPath);
-                    if (AllFileTransferIds.Trim().Length != 0)
+                    if (File.Exists(strPendingReceiveStreamPath))
                     {
-                        AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
-                        EltatoWCFServiceRef.IEltatoWCFService objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
-                        objService.UpdateBSReceiveStreamFailed(AllFileTransferIds);
-                        ((ICommunicationObject)objService).Close();
-                        File.WriteAllText(strPendingReceiveStreamPath, "");
+                        string AllFileTransferIds = File.ReadAllText(strPendingReceiveStreamPath);
+                        if (AllFileTransferIds.Trim().Length != 0)
+                        {
+                            AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
+                            EltatoWCFServiceRef.IEltatoWCFService objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
+                            objService.UpdateBSReceiveStreamFailed(AllFileTransferIds);
+                            ((ICommunicationObject)objService).Close();
+                            File.WriteAllText(strPendingReceiveStreamPath, "");
+                        }
                     }
                 }
 
@@ -355,7 +361,7 @@ namespace SyncSharedFilesService
                     EltatoWCFServiceRef.IEltatoWCFService objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
                     objService.UpdateBSSendStreamStarted(SharedFileTransferID);
                     ((ICommunicationObject)objService).Close();
-                    File.AppendAllText(strSendSharedStartedPath, SharedFileTransferID + ",");
+                    lock (objListLock) File.AppendAllText(strSendSharedStartedPath, SharedFileTransferID + ",");
                     oDelegateMethod = () => SendThread(dtFileToTransfer, intChangeType, blnIsFile, SharedFileTransferID);
                     Thread oThread = new Thread(oDelegateMethod);
                     oThread.Start();
@@ -384,6 +390,8 @@ namespace SyncSharedFilesService
 
         private void SendThread(DataTable dtFileToTransfer, int intChangeType, bool blnIsFile, int SharedFileTransferID)
         {
+            // This thread's own cloud storage: the receive thread resets the shared field.
+            AmazonCloudStorage objAmazonCloudStorage = null;
             try
             {
                 string strOwnerFilePath = string.Empty;
@@ -479,6 +487,7 @@ namespace SyncSharedFilesService
                         fs.Seek(SeekPosition, SeekOrigin.Begin);
                         objFileItemStream.Length = SeekPosition;
                         objFileItemStream.FileByteStream = fs;
+                        ((ICommunicationObject)objService).Close();
                         objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
                         objService.UpdateSendFileToTransfer(objFileItemStream);
                         ((ICommunicationObject)objService).Abort();
@@ -488,37 +497,40 @@ namespace SyncSharedFilesService
                     }
                 }
 
-                if (File.Exists(strSendSharedStartedPath))
+                lock (objListLock)
                 {
-                    string AllFileTransferIds = File.ReadAllText(strSendSharedStartedPath);
-                    if (AllFileTransferIds.Trim().Length != 0)
+                    if (File.Exists(strSendSharedStartedPath))
                     {
-                        AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
-                        List<string> strList = AllFileTransferIds.Split(',').ToList();
-
-                        strList = strList.Where(s => !String.IsNullOrWhiteSpace(s)).Distinct().ToList();
-
-
-                        string strNewString = string.Empty;
-                        strList.Remove(SharedFileTransferID.ToString());
-
-                        if (strList.Count == 0)
+                        string AllFileTransferIds = File.ReadAllText(strSendSharedStartedPath);
+                        if (AllFileTransferIds.Trim().Length != 0)
                         {
-                            File.WriteAllText(strSendSharedStartedPath, "");
+                            AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
+                            List<string> strList = AllFileTransferIds.Split(',').ToList();
+
+                            strList = strList.Where(s => !String.IsNullOrWhiteSpace(s)).Distinct().ToList();
+
+
+                            string strNewString = string.Empty;
+                            strList.Remove(SharedFileTransferID.ToString());
+
+                            if (strList.Count == 0)
+                            {
+                                File.WriteAllText(strSendSharedStartedPath, "");
+                            }
+                            else
+                            {
+                                strNewString = strList.Aggregate((a, x) => a + "," + x) + ",";
+                                File.WriteAllText(strSendSharedStartedPath, strNewString);
+                            }
                         }
-                        else
-                        {
-                            strNewString = strList.Aggregate((a, x) => a + "," + x) + ",";
-                            File.WriteAllText(strSendSharedStartedPath, strNewString);
-                        }
+
                     }
-
                 }
                 
             }
             catch (Exception)
             {
-                File.AppendAllText(strPendingSendStreamPath, SharedFileTransferID + ",");
+                lock (objListLock) File.AppendAllText(strPendingSendStreamPath, SharedFileTransferID + ",");
             }
         }
 
@@ -606,7 +618,7 @@ namespace SyncSharedFilesService
                                 EltatoWCFServiceRef.IEltatoWCFService objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
                                 objService.UpdateBSReceiveStreamStarted(SharedFileTransferID);
                                 ((ICommunicationObject)objService).Close();
-                                File.AppendAllText(strReceiveSharedStartedPath, SharedFileTransferID + ",");
+                                lock (objListLock) File.AppendAllText(strReceiveSharedStartedPath, SharedFileTransferID + ",");
 
                                 oDelegateMethod = () => ReceiveThread(dtRecFileFromTransfer, SharedFileTransferID, strFinalPathToSave, blnIsFileExists);
                                 Thread oThread = new Thread(oDelegateMethod);
@@ -701,6 +713,10 @@ namespace SyncSharedFilesService
         {
             byte[] abData = new byte[0];
             DataSet dsData = null;
+            // This thread's own cloud storage: the send thread resets the shared field.
+            AmazonCloudStorage objAmazonCloudStorage = null;
+            // Set once the file is received, from the cloud or from the transfer service.
+            bool blnIsReceived = false;
             try
             {
                 string CorrectLocalPath = objConf.GetConfigValue(objConf.EltaToPath, strConfigXMLPath) + "\\EltaTo";
@@ -740,7 +756,7 @@ namespace SyncSharedFilesService
                             objRequest.Key = strRootFolderName + strFilePathInCloudWithComputerID;
                             using (Amazon.S3.Model.GetObjectResponse responseStream = amazonS3Client.GetObject(objRequest))
                             {
-                                using (FileStream Saveraw = new FileStream(strFinalPathToSave, FileMode.OpenOrCreate, FileAccess.Write))
+                                using (FileStream Saveraw = new FileStream(strFinalPathToSave, FileMode.Create, FileAccess.Write))
                                 {
                                     int bytesRead;
                                     int bufferSize = 65000; //65kb
@@ -757,6 +773,7 @@ namespace SyncSharedFilesService
                         ((ICommunicationObject)objService).Abort();
                         ((ICommunicationObject)objService).Close();
                         objService = null;
+                        blnIsReceived = true;
                     }
                 }
                 else
@@ -831,41 +848,43 @@ namespace SyncSharedFilesService
                         ((ICommunicationObject)objService).Abort();
                         ((ICommunicationObject)objService).Close();
                         objService = null;
-
-                        if (File.Exists(strReceiveSharedStartedPath))
-                        {
-                            string AllFileTransferIds = File.ReadAllText(strReceiveSharedStartedPath);
-                            if (AllFileTransferIds.Trim().Length != 0)
-                            {
-                                AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
-                                List<string> strList = AllFileTransferIds.Split(',').ToList();
-
-                                strList = strList.Where(s => !String.IsNullOrWhiteSpace(s)).Distinct().ToList();
-
-
-                                string strNewString = string.Empty;
-                                strList.Remove(SharedFileTransferID.ToString());
-
-                                if (strList.Count == 0)
-                                {
-                                    File.WriteAllText(strReceiveSharedStartedPath, "");
-                                }
-                                else
-                                {
-                                    strNewString = strList.Aggregate((a, x) => a + "," + x) + ",";
-                                    File.WriteAllText(strReceiveSharedStartedPath, strNewString);
-                                }
-                            }
-
-                        }
+                        blnIsReceived = true;
                     } 
                 }
-               
-                
+
+                lock (objListLock)
+                {
+                    if (blnIsReceived && File.Exists(strReceiveSharedStartedPath))
+                    {
+                        string AllFileTransferIds = File.ReadAllText(strReceiveSharedStartedPath);
+                        if (AllFileTransferIds.Trim().Length != 0)
+                        {
+                            AllFileTransferIds = AllFileTransferIds.Substring(0, AllFileTransferIds.Length - 1);
+                            List<string> strList = AllFileTransferIds.Split(',').ToList();
+
+                            strList = strList.Where(s => !String.IsNullOrWhiteSpace(s)).Distinct().ToList();
+
+
+                            string strNewString = string.Empty;
+                            strList.Remove(SharedFileTransferID.ToString());
+
+                            if (strList.Count == 0)
+                            {
+                                File.WriteAllText(strReceiveSharedStartedPath, "");
+                            }
+                            else
+                            {
+                                strNewString = strList.Aggregate((a, x) => a + "," + x) + ",";
+                                File.WriteAllText(strReceiveSharedStartedPath, strNewString);
+                            }
+                        }
+
+                    }
+                }
             }
             catch (Exception)
             {
-                File.AppendAllText(strPendingReceiveStreamPath, SharedFileTransferID + ",");
+                lock (objListLock) File.AppendAllText(strPendingReceiveStreamPath, SharedFileTransferID + ",");
             }
         }
 
@@ -894,7 +913,7 @@ namespace SyncSharedFilesService
                     while (File.Exists(uniquePath))
                     {
                         ++i;
-                        uniquePath = fulName.Replace(extension, "") + "_" + i + extension;
+                        uniquePath = fulName.Substring(0, fulName.Length - extension.Length) + "_" + i + extension;
                     }
                 }
                 else
@@ -937,7 +956,7 @@ namespace SyncSharedFilesService
                     while (FileExists(uniquePath))
                     {
                         ++i;
-                        uniquePath = fulName.Replace(extension, "") + "_" + i + extension;
+                        uniquePath = fulName.Substring(0, fulName.Length - extension.Length) + "_" + i + extension;
                     }
                 }
                 else
@@ -1087,7 +1106,7 @@ namespace SyncSharedFilesService
                                                new XElement(objConf.Isfile, Convert.ToInt32(bool.Parse(dtRecFileFromTransfer.Rows[0]["IsFile"].ToString()))),
                                                new XElement(objConf.Myfile, "0"),
                                                 new XElement(objConf.Blocked, "0"),
-                                                 new XElement(objConf.Xmlfileid, DateTime.Now.ToString("ddMMyyyyhhmmssms"))
+                                                 new XElement(objConf.Xmlfileid, DateTime.Now.ToString("ddMMyyyyhhmmssfff"))
                                              ));
                 SaveXDocumentUsingFileStream(strSharedFilesXMLPath, xdr);
             }
@@ -1403,6 +1422,7 @@ namespace SyncSharedFilesService
                 {
                     objDBWebService = null;
                 }
+                throw ex;
             }
         }
 
@@ -1427,6 +1447,7 @@ namespace SyncSharedFilesService
                 {
                     objDBWebService = null;
                 }
+                throw ex;
             }
         }
 
@@ -1488,6 +1509,7 @@ namespace SyncSharedFilesService
                                     ((IDisposable)objService2).Dispose();
                                     Thread.Sleep(60000);
                                     GetStreamAndAppend(dsData, strFinalPathToSave, SharedFileTransferID);
+                                    return;
                                 }
                             }
                             else
@@ -1500,6 +1522,7 @@ namespace SyncSharedFilesService
                                 ((IDisposable)objService2).Dispose();
                                 Thread.Sleep(60000);
                                 GetStreamAndAppend(dsData, strFinalPathToSave, SharedFileTransferID);
+                                return;
                             }
                         }
                         if(i==1)

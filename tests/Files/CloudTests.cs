@@ -48,9 +48,9 @@ namespace Tests
             Assert.Equal("from a path", System.Text.Encoding.UTF8.GetString(objCloud.DownloadFile(0, strFull + "b.txt", strCloudPath)));
             Assert.Empty(objCloud.DownloadFile(0, strFull + "x.txt", strCloudPath));
 
-            // The check is by prefix: a longer key "a.txt" counts for "a.tx".
+            // Only the exact key counts: a longer key "a.txt" does not count for "a.tx".
             Assert.True(objCloud.IsFileExistsInCloud(strFull + "a.txt", strCloudPath));
-            Assert.True(objCloud.IsFileExistsInCloud(strFull + "a.tx", strCloudPath));
+            Assert.False(objCloud.IsFileExistsInCloud(strFull + "a.tx", strCloudPath));
             Assert.False(objCloud.IsFileExistsInCloud(strFull + "x.txt", strCloudPath));
 
             objCloud.RenameFile(0, strFull + "a.txt", strFull + "d.txt", strCloudPath);

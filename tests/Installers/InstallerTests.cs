@@ -51,8 +51,8 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(strXdg, "EltaTo"));
             File.WriteAllText(Path.Combine(strXdg, "EltaTo", "Config"), "");
 
-            // On an error the hidden form keeps running, so the process is ended after the timeout.
-            TestSupport.RunProgram(strDir, "UnInstallMoveXML.exe", strXdg, 15000);
+            // On an error the hidden form logs it and exits, as on success.
+            Assert.Equal(0, TestSupport.RunProgram(strDir, "UnInstallMoveXML.exe", strXdg, 30000));
 
             var lstRows = TestSupport.Query("SELECT ErrorClass, ErrorMethod, UserID FROM ErrorLog WHERE ComputerID = @p0", intComputerID);
             Assert.Single(lstRows);
@@ -84,6 +84,18 @@ namespace Tests
             Assert.Equal(0, TestSupport.RunProgram(strDir, "InstallUpdateConfig.exe", TestSupport.NewTempDir()));
 
             Assert.False(File.Exists(Path.Combine(strDir, "Config", "Config.xml")));
+        }
+
+        [Fact]
+        public void InstallBringBackXML_WithoutABackupLeavesTheConfigAndExits()
+        {
+            // A first install has no backup: the missing folder's error is logged and the helper ends.
+            string strDir = TestSupport.CopyInstall();
+            string strConfig = File.ReadAllText(Path.Combine(strDir, "Config", "Config.xml"));
+
+            Assert.Equal(0, TestSupport.RunProgram(strDir, "InstallBringBackXML.exe", TestSupport.NewTempDir(), 30000));
+
+            Assert.Equal(strConfig, File.ReadAllText(Path.Combine(strDir, "Config", "Config.xml")));
         }
 
         [Fact]

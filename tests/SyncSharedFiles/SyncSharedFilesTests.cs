@@ -239,15 +239,21 @@ namespace Tests
             int[] arrOlga = NewUser("Olga", "C:\\olga");
             string strO = "C:\\olga\\EltaTo";
             int intA = AddItem(arrOlga[1], strO + "\\a.txt", true), intDocs = AddItem(arrOlga[1], strO + "\\Docs", false),
-                intB = AddItem(arrOlga[1], strO + "\\Docs\\b.txt", true), intC = AddItem(arrOlga[1], strO + "\\c.txt", true);
-            Share(intA, objMe.UserID);
-            Share(intDocs, objMe.UserID);
-            Share(intC, objMe.UserID);
+                intB = AddItem(arrOlga[1], strO + "\\Docs\\b.txt", true), intC = AddItem(arrOlga[1], strO + "\\c.txt", true),
+                intNotes = AddItem(arrOlga[1], strO + "\\notes", true), intE = AddItem(arrOlga[1], strO + "\\e", true);
+            foreach (int intID in new[] { intA, intDocs, intC, intNotes, intE })
+                Share(intID, objMe.UserID);
             new FilesLogic().UpdateAvailableOnCloud(intC, true);
             string strOwner = objMe.EltaTo + "\\Olga (Shared)";
             Directory.CreateDirectory(strOwner);
-            File.WriteAllText(strOwner + "\\a.txt", "mine");
-            objMe.WriteSharedFiles(Item(0, arrOlga[2], strOwner, false, 0, 0));
+            // Names taken here, with and without an extension; an older, longer copy of c.txt; e,
+            // received before, is renamed to a name taken here.
+            foreach (string strName in new[] { "a.txt", "notes", "f" })
+                File.WriteAllText(strOwner + "\\" + strName, "mine");
+            File.WriteAllBytes(strOwner + "\\c.txt", RandomBytes(8000));
+            File.WriteAllText(strOwner + "\\e", "e");
+            objMe.WriteSharedFiles(Item(0, arrOlga[2], strOwner, false, 0, 0), Item(intC, arrOlga[2], strOwner + "\\c.txt", true, 0, 0),
+                Item(intE, arrOlga[2], strOwner + "\\e", true, 0, 0));
             byte[] arrA = RandomBytes(150000), arrB = RandomBytes(100), arrC = RandomBytes(5000);
             new AmazonCloudStorage().UploadFileWithStream(0, "\\" + arrOlga[1] + "\\c.txt", "", new MemoryStream(arrC));
             List<int> lstIDs = new List<int>();
@@ -259,8 +265,12 @@ namespace Tests
             lstIDs.Add(Queue(intDocs, arrOlga[1], objMe.ComputerID, false, 2, "\\Docs", "\\Docs2"));
             lstIDs.Add(Queue(intB, arrOlga[1], objMe.ComputerID, true, 3, "\\Docs2\\b.txt"));
             lstIDs.Add(Queue(intC, arrOlga[1], objMe.ComputerID, true, 1));
+            lstIDs.Add(Queue(intNotes, arrOlga[1], objMe.ComputerID, true, 1));
+            Sent(lstIDs[6], arrB);
+            lstIDs.Add(Queue(intE, arrOlga[1], objMe.ComputerID, true, 2, "\\e", "\\f"));
 
-            RunUntil(() => lstIDs.All(i => State(i)[1] == 1), objMe);
+            // Every received stream, from the transfer service or the cloud, leaves the started list.
+            RunUntil(() => lstIDs.All(i => State(i)[1] == 1) && objMe.Text("SharedReceiveStarted.txt") == "", objMe);
 
             Assert.Equal("mine", File.ReadAllText(strOwner + "\\a.txt"));
             Assert.Equal(arrA, File.ReadAllBytes(strOwner + "\\a_1.txt"));
@@ -271,6 +281,10 @@ namespace Tests
             Assert.False(File.Exists(strOwner + "\\Docs2\\b.txt"));
             Assert.Null(objMe.Entry(intB, arrOlga[2]));
             Assert.Equal(arrC, File.ReadAllBytes(strOwner + "\\c.txt"));
+            Assert.Equal(arrB, File.ReadAllBytes(strOwner + "\\notes_1"));
+            Assert.Equal("e", File.ReadAllText(strOwner + "\\f_1"));
+            Assert.Equal(strOwner + "\\f_1", (string)objMe.Entry(intE, arrOlga[2]).Element(objConf.Filename));
+            Assert.Equal("mine", File.ReadAllText(strOwner + "\\f"));
         }
 
         [Fact]

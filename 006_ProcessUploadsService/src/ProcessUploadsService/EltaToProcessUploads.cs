@@ -29,6 +29,9 @@ namespace ProcessUploadsService
         public string PageName = "Service - EltaToProcessUploads.cs";
         string strPendingStreamPath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\PendingUploadStreams.txt";
         string strUploadStreamStartedPath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\UploadStartedStreams.txt";
+        // The polling thread and the download threads read and rewrite the started and pending
+        // lists and MyFiles.xml one at a time.
+        private readonly object objListLock = new object();
         public EltaToProcessUploads()
         {
             InitializeComponent();
@@ -89,20 +92,23 @@ namespace ProcessUploadsService
             {
                 blnIsProcessRunning = true;
                 string strPath = objConf.GetConfigValue(objConf.EltaToPath) + "\\EltaTo";
-                if (File.Exists(strPendingStreamPath))
+                lock (objListLock)
                 {
-                    string strFileRead = File.ReadAllText(strPendingStreamPath);
-                    if (strFileRead.Trim().Length > 0)
+                    if (File.Exists(strPendingStreamPath))
                     {
-                        // Drops the trailing comma that every appended entry ends with, so
-                        // "12,15," is sent as "12,15".
-                        strFileRead = strFileRead.Substring(0, strFileRead.Length - 1);
-                        BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient oEltatoWCFClient = new BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient();
-                        oEltatoWCFClient.UpdateBSUploadStreamFailed(strFileRead);
-                        oEltatoWCFClient.Close();
-                        // The pending list is cleared only after the service call returns. If the
-                        // call throws, the IDs stay and are retried on the next tick.
-                        File.WriteAllText(strPendingStreamPath, "");
+                        string strFileRead = File.ReadAllText(strPendingStreamPath);
+                        if (strFileRead.Trim().Length > 0)
+                        {
+                            // Drops the trailing comma that every appended entry ends with, so
+                            // "12,15," is sent as "12,15".
+                            strFileRead = strFileRead.Substring(0, strFileRead.Length - 1);
+                            BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient oEltatoWCFClient = new BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient();
+                            oEltatoWCFClient.UpdateBSUploadStreamFailed(strFileRead);
+                            oEltatoWCFClient.Close();
+                            // The pending list is cleared only after the service call returns. If the
+                            // call throws, the IDs stay and are retried on the next tick.
+                            File.WriteAllText(strPendingStreamPath, "");
+                        }
                     }
                 }
                 if (objDBWebService == null)
@@ -137,7 +143,7 @@ namespace ProcessUploadsService
                         // during the download leaves the ID to be reported as failed on restart.
                         oEltatoWCFClient.UpdateBSUploadStreamStarted(intFileUploadID);
                         oEltatoWCFClient.Close();
-                        File.AppendAllText(strUploadStreamStartedPath, intFileUploadID + ",");
+                        lock (objListLock) File.AppendAllText(strUploadStreamStartedPath, intFileUploadID + ",");
                         // The download runs on a separate thread, so this method returns and
                         // clears the running flag without waiting for it.
                         ThreadStart thrStart = new ThreadStart(delegate { UploadThread(strTargetPath, ds, intFileUploadID); });
@@ -214,6 +220,9 @@ namespace ProcessUploadsService
         /// </summary>
         private  void UploadThread(string strPath, DataSet ds,int intFileUploadID)
         {
+            // This thread's own web service client: the polling thread and other downloads reset
+            // the shared field.
+            DBOperationsService objDBWebService = null;
             BusinessLogic.EltatoWCFServiceRef.DownloadFileRequest reqDownload = new BusinessLogic.EltatoWCFServiceRef.DownloadFileRequest();
             BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient objWcfClient = new BusinessLogic.EltatoWCFServiceRef.EltatoWCFServiceClient();
             BusinessLogic.EltatoWCFServiceRef.FileItemStream response = new BusinessLogic.EltatoWCFServiceRef.FileItemStream();
@@ -310,43 +319,46 @@ namespace ProcessUploadsService
 
                 string PDPath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\MyFiles.xml";
 
-                XElement myFiles = null;
-                myFiles=LoadXElementUsingFileStream(PDPath);
-
-                // Only files listed in MyFiles.xml get their size and date recorded; every
-                // downloaded file is marked finished.
-                var selItems = myFiles.Elements("FileItem")
-                     .Where(el => ((string)el.Element("FileName")) == strPath);
-
-                if (selItems.Count() > 0)
+                lock (objListLock)
                 {
-                    selItems.First().SetElementValue("ModifiedDate", new FileInfo(strPath).LastWriteTime.ToString("ddMMyyyyHHmmss"));
-                    myFiles.Save(PDPath);
-                    string strFileId = string.Empty;
-                    // If several entries match, the last one's FileID is used, while only the
-                    // first one's ModifiedDate was updated.
-                    foreach (XElement item in selItems)
-                    {
-                        strFileId = (string)item.Element("FileID");
-                    }
-                    long longFileSize = new FileInfo(strPath).Length;
+                    XElement myFiles = null;
+                    myFiles=LoadXElementUsingFileStream(PDPath);
 
-                    // Rounds up to whole KB. For example, 1025 bytes becomes 2, and 0 bytes stays
-                    // 0.
-                    longFileSize = (long)Math.Ceiling(((decimal)longFileSize / 1024));//in KB
+                    // Only files listed in MyFiles.xml (when it loads) get their size and date
+                    // recorded; every downloaded file is marked finished.
+                    var selItems = (myFiles ?? new XElement("MyFiles")).Elements("FileItem")
+                         .Where(el => ((string)el.Element("FileName")) == strPath);
+
+                    if (selItems.Count() > 0)
+                    {
+                        selItems.First().SetElementValue("ModifiedDate", new FileInfo(strPath).LastWriteTime.ToString("ddMMyyyyHHmmss"));
+                        myFiles.Save(PDPath);
+                        string strFileId = string.Empty;
+                        // If several entries match, the last one's FileID is used, while only the
+                        // first one's ModifiedDate was updated.
+                        foreach (XElement item in selItems)
+                        {
+                            strFileId = (string)item.Element("FileID");
+                        }
+                        long longFileSize = new FileInfo(strPath).Length;
+
+                        // Rounds up to whole KB. For example, 1025 bytes becomes 2, and 0 bytes stays
+                        // 0.
+                        longFileSize = (long)Math.Ceiling(((decimal)longFileSize / 1024));//in KB
                     
-                    //update file watcher
-                    if (objDBWebService == null)
-                    {
-                        objDBWebService = new DBOperationsService();
-                    }
-                    objDBWebService.UpdateFileModified(FileWatcherUpdateTypes.FileDownloadModified, int.Parse(strFileId), int.Parse(objConf.GetConfigValue(objConf.ComputerID)), longFileSize, new FileInfo(strPath).LastWriteTime);
+                        //update file watcher
+                        if (objDBWebService == null)
+                        {
+                            objDBWebService = new DBOperationsService();
+                        }
+                        objDBWebService.UpdateFileModified(FileWatcherUpdateTypes.FileDownloadModified, int.Parse(strFileId), int.Parse(objConf.GetConfigValue(objConf.ComputerID)), longFileSize, new FileInfo(strPath).LastWriteTime);
 
-                    if (objDBWebService != null)
-                    {
-                        objDBWebService = null;
-                    }
+                        if (objDBWebService != null)
+                        {
+                            objDBWebService = null;
+                        }
 
+                    }
                 }
                 //update as download finished
 
@@ -362,29 +374,32 @@ namespace ProcessUploadsService
                 }
 
 
-                if (File.Exists(strUploadStreamStartedPath))
+                lock (objListLock)
                 {
-                    string strFileRead = File.ReadAllText(strUploadStreamStartedPath);
-                    if (strFileRead.Trim().Length > 0)
+                    if (File.Exists(strUploadStreamStartedPath))
                     {
-                        strFileRead = strFileRead.Substring(0, strFileRead.Length - 1);
-                        List<string> lststr = strFileRead.Split(',').ToList();
-                        lststr = lststr.Where(s=>!string.IsNullOrWhiteSpace(s)).Distinct().ToList();
-                        // Only this ID is removed from the started list, because other download
-                        // threads may still have theirs there. Blank entries and duplicates are
-                        // dropped while rewriting.
-                        lststr.Remove(intFileUploadID.ToString());
+                        string strFileRead = File.ReadAllText(strUploadStreamStartedPath);
+                        if (strFileRead.Trim().Length > 0)
+                        {
+                            strFileRead = strFileRead.Substring(0, strFileRead.Length - 1);
+                            List<string> lststr = strFileRead.Split(',').ToList();
+                            lststr = lststr.Where(s=>!string.IsNullOrWhiteSpace(s)).Distinct().ToList();
+                            // Only this ID is removed from the started list, because other download
+                            // threads may still have theirs there. Blank entries and duplicates are
+                            // dropped while rewriting.
+                            lststr.Remove(intFileUploadID.ToString());
 
-                        if (lststr.Count == 0)
-                        {
-                            File.WriteAllText(strUploadStreamStartedPath, "");
-                        }
-                        else
-                        {
-                            // Keeps the trailing comma so that later appends and the Substring
-                            // trim in ProcessUpload stay consistent.
-                            string AgregateStr = lststr.Aggregate((a, x) => a + "," + x)+",";
-                            File.WriteAllText(strUploadStreamStartedPath, AgregateStr);
+                            if (lststr.Count == 0)
+                            {
+                                File.WriteAllText(strUploadStreamStartedPath, "");
+                            }
+                            else
+                            {
+                                // Keeps the trailing comma so that later appends and the Substring
+                                // trim in ProcessUpload stay consistent.
+                                string AgregateStr = lststr.Aggregate((a, x) => a + "," + x)+",";
+                                File.WriteAllText(strUploadStreamStartedPath, AgregateStr);
+                            }
                         }
                     }
                 }
@@ -392,7 +407,8 @@ namespace ProcessUploadsService
             }
             catch (Exception)
             {
-                File.AppendAllText(strPendingStreamPath, intFileUploadID + ",");
+                if (objWcfClient != null) objWcfClient.Abort();
+                lock (objListLock) File.AppendAllText(strPendingStreamPath, intFileUploadID + ",");
             }
 
         }
