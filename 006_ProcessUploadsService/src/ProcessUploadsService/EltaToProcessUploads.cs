@@ -317,12 +317,12 @@ namespace ProcessUploadsService
                 objWcfClient = null;
                 response = null;
 
-                string PDPath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\MyFiles.xml";
+                string strMyFilesPath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName + "\\Config\\MyFiles.xml";
 
                 lock (objListLock)
                 {
                     XElement myFiles = null;
-                    myFiles=LoadXElementUsingFileStream(PDPath);
+                    myFiles=LoadXElementUsingFileStream(strMyFilesPath);
 
                     // Only files listed in MyFiles.xml (when it loads) get their size and date
                     // recorded; every downloaded file is marked finished.
@@ -332,7 +332,7 @@ namespace ProcessUploadsService
                     if (selItems.Count() > 0)
                     {
                         selItems.First().SetElementValue("ModifiedDate", new FileInfo(strPath).LastWriteTime.ToString("ddMMyyyyHHmmss"));
-                        myFiles.Save(PDPath);
+                        myFiles.Save(strMyFilesPath);
                         string strFileId = string.Empty;
                         // If several entries match, the last one's FileID is used, while only the
                         // first one's ModifiedDate was updated.
@@ -397,8 +397,7 @@ namespace ProcessUploadsService
                             {
                                 // Keeps the trailing comma so that later appends and the Substring
                                 // trim in ProcessUpload stay consistent.
-                                string AgregateStr = lststr.Aggregate((a, x) => a + "," + x)+",";
-                                File.WriteAllText(strUploadStreamStartedPath, AgregateStr);
+                                File.WriteAllText(strUploadStreamStartedPath, lststr.Aggregate((a, x) => a + "," + x)+",");
                             }
                         }
                     }
