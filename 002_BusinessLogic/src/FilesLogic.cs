@@ -1274,7 +1274,7 @@ namespace BusinessLogic
                 {
                     objFileAccess = new FilesAccess();
                 }
-                ds = objFileAccess.Exec_usp_Insert_FileRequest(intQueryType, dtDeleteFileRequests);
+                ds = objFileAccess.Exec_usp_Insert_DeleteFileRequest(intQueryType, dtDeleteFileRequests);
                 if (objFileAccess != null)
                 {
                     objFileAccess = null;

@@ -26,8 +26,7 @@ namespace DataAccess
         {
        
             // The connection string comes from InitializationAccess each time.
-            string objStrConnection = objInitAccess.ConnectionString;
-            return objStrConnection;
+            return objInitAccess.ConnectionString;
         }
     }
 }

@@ -103,8 +103,7 @@ namespace DataAccess
                 sqlConn.Open();
                 //pass paramters to inserting into SP              
                 sqlCommand = new SqlCommand("usp_Insert_OneTimeSyncFiles", sqlConn);
-                // CommandTimeout is measured in seconds. 30000 s is about 8.3 hours, and the other
-                // methods here leave the default of 30 s.
+                // CommandTimeout is measured in seconds. 30000 s is about 8.3 hours.
                 sqlCommand.CommandTimeout = 30000;
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 sqlCommand.Parameters.Add("@QueryType", SqlDbType.Int).Value = QueryType;
@@ -204,7 +203,7 @@ namespace DataAccess
         /// </summary>
         public DataSet Exec_usp_Update_Files(int QueryType, int FileID, string EltaToPath,int ComputerID, bool AvailableOnCloud, long FileSize, DateTime ModifiedDate,int EntryFrom=0)
         {
-            SqlDataAdapter sQlAdapter = null;
+            SqlDataAdapter sqlAdapter = null;
             try
             {
                 if (objDataConnect == null)
@@ -228,8 +227,8 @@ namespace DataAccess
                 sqlCommand.Parameters.Add("@ModifiedDate", SqlDbType.DateTime).Value = ModifiedDate;
                 sqlCommand.Parameters.Add("@EntryFrom", SqlDbType.Int).Value = EntryFrom;
                 DataSet ds = new DataSet();
-                sQlAdapter = new SqlDataAdapter(sqlCommand);
-                sQlAdapter.Fill(ds, "Results");
+                sqlAdapter = new SqlDataAdapter(sqlCommand);
+                sqlAdapter.Fill(ds, "Results");
                 return ds;
             }
             catch (Exception ex)
@@ -247,7 +246,7 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                if (sQlAdapter != null) sQlAdapter.Dispose();
+                if (sqlAdapter != null) sqlAdapter.Dispose();
                 SqlConnection.ClearPool(sqlConn);
             }
         }
@@ -476,8 +475,7 @@ namespace DataAccess
                 // leaves the parameter without a value.
                 sqlCommand.Parameters.Add("@Attachment", SqlDbType.VarBinary, -1).Value = Attachment;
                 sqlCommand.Parameters.Add("@ErrorMessage", SqlDbType.VarChar, 1000).Value = ErrorMessage;
-                // Size -1 makes this varchar(max), so the ID list is not truncated, unlike
-                // @FileIDs in Exec_usp_Select_Files.
+                // Size -1 makes this varchar(max), so the ID list is not truncated.
                 sqlCommand.Parameters.Add("@FileRequestIDs", SqlDbType.VarChar, -1).Value = FileRequestIDs;
                 sqlCommand.Parameters.Add("@DownloadStatus", SqlDbType.Int).Value = DownloadStatus;
                 sqlCommand.CommandTimeout = 100000;
@@ -896,10 +894,10 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// This overload takes a DataTable and calls usp_Insert_DeleteFileRequest, not
-        /// usp_Insert_FileRequest. It queues delete requests in bulk and returns "Results".
+        /// Takes a DataTable and calls usp_Insert_DeleteFileRequest. It queues delete requests in
+        /// bulk and returns "Results".
         /// </summary>
-        public DataSet Exec_usp_Insert_FileRequest(int QueryType, DataTable dtDeleteFileRequests)
+        public DataSet Exec_usp_Insert_DeleteFileRequest(int QueryType, DataTable dtDeleteFileRequests)
         {
             try
             {

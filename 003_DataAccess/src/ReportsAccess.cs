@@ -61,8 +61,7 @@ namespace DataAccess
                     sqlConn.Close();
                 }
                 sqlConn.Dispose();
-                // The command and adapter are disposed here as well as the connection, unlike the
-                // other access classes, which dispose only the connection.
+                // The command and adapter are disposed here as well as the connection.
                 if (objCommand != null) objCommand.Dispose();
                 if (objDataAdapter != null) objDataAdapter.Dispose();
                 // Clearing the pool after Dispose means every dashboard call pays for a fresh
