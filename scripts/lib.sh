@@ -50,11 +50,11 @@ start_mariadb() {
     GRANT ALL ON EltaTo.* TO 'eltato'@'localhost'; GRANT ALL ON EltaTo.* TO 'eltato'@'127.0.0.1';"
 }
 
-# Loads 003_DataAccess/Database/*.sql in name order; with "fresh", into an emptied database.
+# Loads DataAccess/Database/*.sql in name order; with "fresh", into an emptied database.
 load_schema() {
   [ "$1" = fresh ] && mysql -e "DROP DATABASE IF EXISTS EltaTo; CREATE DATABASE EltaTo;"
   local f
-  for f in "$ROOT"/003_DataAccess/Database/*.sql; do
+  for f in "$ROOT"/DataAccess/Database/*.sql; do
     [ -f "$f" ] && { mysql EltaTo < "$f" || { echo "schema: $f failed" >&2; return 1; }; }
   done
   return 0
