@@ -246,11 +246,11 @@ namespace BusinessLogic
                 do
                 {
                     lstResponse = client.ListObjects(lstRequest);
-                    foreach (S3Object objList in lstResponse.S3Objects)
+                    foreach (S3Object objS3Object in lstResponse.S3Objects)
                     {
                         DeleteObjectRequest dlRequest = new DeleteObjectRequest();
                         dlRequest.BucketName = strBucketName;
-                        dlRequest.Key = objList.Key;
+                        dlRequest.Key = objS3Object.Key;
                         client.DeleteObject(dlRequest);
                         dlRequest = null;
                     }
@@ -329,14 +329,14 @@ namespace BusinessLogic
                 do
                 {
                     lstResponse = client.ListObjects(lstRequest);
-                    foreach (S3Object objList in lstResponse.S3Objects)
+                    foreach (S3Object objS3Object in lstResponse.S3Objects)
                     {
                         CopyObjectRequest request = new CopyObjectRequest
                         {
                             SourceBucket = strBucketName,
-                            SourceKey = objList.Key,
+                            SourceKey = objS3Object.Key,
                             DestinationBucket = strBucketName,
-                            DestinationKey = objList.Key.Replace(strRootFolderName + strOldKey + '/', strRootFolderName + strNewKey + '/'),
+                            DestinationKey = objS3Object.Key.Replace(strRootFolderName + strOldKey + '/', strRootFolderName + strNewKey + '/'),
                             CannedACL = S3CannedACL.BucketOwnerFullControl
                         };
                         client.CopyObject(request);
@@ -384,12 +384,9 @@ namespace BusinessLogic
             dFileRequest.DownloadFileName = strCloudToDeviceFilePath;
 
             IEltatoWCFService Service = new EltatoWCFServiceRef.EltatoWCFServiceClient();
-            FileItemStream objFileItemStream = new FileItemStream();
             // The caller gets the service's stream and owns it, and the service client is never
-            // closed here. The FileItemStream created above is discarded.
-            objFileItemStream = Service.DownloadFileFromCloud(dFileRequest);
-
-            return objFileItemStream;
+            // closed here.
+            return Service.DownloadFileFromCloud(dFileRequest);
         }
 
         public void UploadFileFromMobile(int intComputerID, string strFullPath, string strCloudPath, Byte[] FileBytes)

@@ -43,16 +43,14 @@ namespace BusinessLogic
                 dt.Columns.Add("FolderPath", typeof(string));
                 dt.Columns.Add("IsFile", typeof(int));
 
-                string ffff = strAllFiles;
                 // The input holds records separated by '?', and each record holds fields separated
                 // by '*' in this order: tmpID*FileName*FileSize*ModifiedDate*IsFile. An empty
                 // string or a trailing '?' yields an empty record, and int.Parse then throws
                 // FormatException. A record with fewer than five fields throws
                 // IndexOutOfRangeException.
-                foreach (var item in ffff.Split('?'))
+                foreach (var item in strAllFiles.Split('?'))
                 {
-                    string newItem = item;
-                    string[] arr = newItem.Split('*');
+                    string[] arr = item.Split('*');
                     DataRow row = dt.NewRow();
                     row["tmpID"] = int.Parse(arr[0]);
                     row["FileName"] = arr[1];
@@ -113,11 +111,9 @@ namespace BusinessLogic
                 dt.Columns.Add("FolderPath", typeof(string));
                 dt.Columns.Add("IsFile", typeof(int));
 
-                string ffff = strAllFiles;
-                foreach (var item in ffff.Split('?'))
+                foreach (var item in strAllFiles.Split('?'))
                 {
-                    string newItem = item;
-                    string[] arr = newItem.Split('*');
+                    string[] arr = item.Split('*');
                     DataRow row = dt.NewRow();
                     row["tmpID"] = int.Parse(arr[0]);
                     row["FileName"] = arr[1];
