@@ -242,7 +242,7 @@ namespace SyncFilesService
                                                 fileSize = new FileInfo(strFileDirPath).Length;
                                                 // The size is in KB, rounded up: 0 bytes gives 0, 1
                                                 // to 1024 give 1, and 1025 gives 2.
-                                                fileSize = (long)Math.Ceiling((decimal)fileSize / (decimal)(1024));
+                                                fileSize = (long)Math.Ceiling((decimal)fileSize / 1024);
                                                 fileModifiedDate = new FileInfo(strFileDirPath).LastWriteTime;
                                             }
                                         }
@@ -299,7 +299,7 @@ namespace SyncFilesService
                                     {
                                         string strTransXmlFileGUID = System.DateTime.Now.ToString("ddMMyyyyhhmmssfff");
                                         string strCreatedFilePath = (string)el.Element(objConf.NewName);
-                                        int strInTableFileID = 0;
+                                        int intInTableFileID = 0;
                                         bool blnQCheckCreatedFile = false;
                                         // When a just-created path is already gone, the queue is
                                         // searched for a later rename or delete. If it was
@@ -328,7 +328,7 @@ namespace SyncFilesService
                                             {
 
                                                 // When the owner is inactive or no active
-                                                // shared-folder record matches, strInTableFileID
+                                                // shared-folder record matches, intInTableFileID
                                                 // stays 0 and the entry below is still added with
                                                 // OwnerFileID 0.
                                                 if (CheckIsOwnerActive(strCreatedFilePath) == true)
@@ -356,15 +356,15 @@ namespace SyncFilesService
                                                         // followed by the relative path, e.g.
                                                         // "57\Docs\a.txt" when the parent's id is 57.
                                                         string strFilePath = GetPrevFolderFileId(strCreatedFilePath) + strSharedPath;
-                                                        string XMLData = null;
-                                                        int ComputerID = 1;
+                                                        string strFileRecord = null;
+                                                        int intTmpID = 1;
                                                         Int64 fileSize = 0;
                                                         DateTime fileModifiedDate = DateTime.Now;
                                                         int isFile = 0;
                                                         if ((string)el.Element(objConf.IsFile) == "1")
                                                         {
                                                             fileSize = new FileInfo(strCreatedFilePath).Length;
-                                                            fileSize = (long)Math.Ceiling((decimal)fileSize / (decimal)(1024));
+                                                            fileSize = (long)Math.Ceiling((decimal)fileSize / 1024);
                                                             fileModifiedDate = new FileInfo(strCreatedFilePath).LastWriteTime;
                                                             isFile = 1;
                                                         }
@@ -372,23 +372,23 @@ namespace SyncFilesService
                                                         {
                                                         }
 
-                                                        // The fields are star-separated: ComputerID, the
+                                                        // The fields are star-separated: tmpID, the
                                                         // id-prefixed path, size in KB, the current time as
                                                         // "MM/dd/yyyy hh:mm:ss tt", and 1 for a file or 0
                                                         // for a folder.
-                                                        XMLData = ComputerID + "*" + strFilePath + "*" + fileSize + "*" + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt") + "*" + isFile;
+                                                        strFileRecord = intTmpID + "*" + strFilePath + "*" + fileSize + "*" + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt") + "*" + isFile;
 
                                                         if (objDBWebService == null)
                                                         {
                                                             objDBWebService = new DBOperationsService();
                                                         }
-                                                        DataSet dsInsertFile = objDBWebService.InsertFile(3, XMLData, intUserComputerID, "");
+                                                        DataSet dsInsertFile = objDBWebService.InsertFile(3, strFileRecord, intUserComputerID, "");
                                                         if (objDBWebService != null)
                                                         {
                                                             objDBWebService = null;
                                                         }
                                                         if (dsInsertFile.Tables[0].Rows.Count > 0)
-                                                            strInTableFileID = int.Parse(dsInsertFile.Tables[0].Rows[0]["FileID"].ToString());
+                                                            intInTableFileID = int.Parse(dsInsertFile.Tables[0].Rows[0]["FileID"].ToString());
                                                     }
                                                 }
 
@@ -396,7 +396,7 @@ namespace SyncFilesService
 
                                                 XElement nn = dd.Element("SharedFiles");
                                                 nn.Add(new XElement("FileItem",
-                                                    new XElement(objSharedFilesClass.OwnerFileID, strInTableFileID),
+                                                    new XElement(objSharedFilesClass.OwnerFileID, intInTableFileID),
                                                     new XElement(objSharedFilesClass.UsercomputerID, GetUserComputerIDOfPath(GetPathUptoOwnerFolder(strCreatedFilePath))),
                                                     new XElement(objSharedFilesClass.Filename, strCreatedFilePath),
                                                     new XElement(objSharedFilesClass.Isfile, IsFile(strCreatedFilePath)),
@@ -460,7 +460,7 @@ namespace SyncFilesService
                                                     // The old and new paths are sent relative to their
                                                     // owner folder. IsFile is taken from the new path
                                                     // because the old one no longer exists.
-                                                    objDBWebService.InsertSharedFilesTransfer(ownerFileID, int.Parse(objConf.GetConfigValue(objConf.ComputerID)), GetUserComputerIDOfPath(strNewFullPath), strOldFullPath.Replace(GetPathUptoOwnerFolder(strOldFullPath), ""), strNewFullPath.Replace(GetPathUptoOwnerFolder(strNewFullPath), ""), Convert.ToBoolean(Convert.ToInt16(IsFile(strNewFullPath))) , 0, GetPrevFolderFileId(strNewFullPath), 2, strTransXmlFileGUID);
+                                                    objDBWebService.InsertSharedFilesTransfer(ownerFileID, int.Parse(objConf.GetConfigValue(objConf.ComputerID)), GetUserComputerIDOfPath(strNewFullPath), strOldFullPath.Replace(GetPathUptoOwnerFolder(strOldFullPath), ""), strNewFullPath.Replace(GetPathUptoOwnerFolder(strNewFullPath), ""), Convert.ToBoolean(Convert.ToInt16(IsFile(strNewFullPath))) , 0, GetPrevFolderFileId(strNewFullPath), (int)Common.ChangeType.Rename, strTransXmlFileGUID);
                                                     if (objDBWebService != null)
                                                     {
                                                         objDBWebService = null;
@@ -821,7 +821,7 @@ namespace SyncFilesService
                             DateTime fileModifiedDate = DateTime.Now;
 
                             fileSize = new FileInfo(strFilePath).Length;
-                            fileSize = (long)Math.Ceiling((decimal)fileSize / (decimal)(1024));
+                            fileSize = (long)Math.Ceiling((decimal)fileSize / 1024);
                             fileModifiedDate = new FileInfo(strFilePath).LastWriteTime;
 
                             if (objDBWebService == null)
@@ -1244,8 +1244,8 @@ namespace SyncFilesService
             bool blnStatus = false;
             try
             {
-                var docSharedFilesXML = XDocument.Load(strXMLLocation);
-                var fileNames = from element in docSharedFilesXML.Descendants("Files").Elements("FileItem")
+                var docFilesXML = XDocument.Load(strXMLLocation);
+                var fileNames = from element in docFilesXML.Descendants("Files").Elements("FileItem")
                                 where (string)element.Element(objConf.OldName) == strCreatedFilePath
                                 select element;
                 if (fileNames.Count() > 0)
@@ -1256,9 +1256,9 @@ namespace SyncFilesService
                         element.SetElementValue(objConf.IsFile, "1234");
                     }
                     el.SetElementValue(objConf.NewName, strCreatedFilePath);
-                    docSharedFilesXML.Save(strXMLLocation);
+                    docFilesXML.Save(strXMLLocation);
                 }
-                var deleteFileNames = from element in docSharedFilesXML.Descendants("Files").Elements("FileItem")
+                var deleteFileNames = from element in docFilesXML.Descendants("Files").Elements("FileItem")
                                       where (string)element.Element(objConf.NewName) == strCreatedFilePath && (string)element.Element(objConf.EventType) == "Deleted"
                                       select element;
                 if (deleteFileNames.Count() > 0)
@@ -1268,7 +1268,7 @@ namespace SyncFilesService
                     {
                         element.SetElementValue(objConf.IsFile, "1234");
                     }
-                    docSharedFilesXML.Save(strXMLLocation);
+                    docFilesXML.Save(strXMLLocation);
                 }
 
             }
@@ -1350,14 +1350,14 @@ namespace SyncFilesService
 
         protected XElement LoadXElementUsingFileStream(string strPath)
         {
-            XElement xDocument = null;
+            XElement rootElement = null;
             try
             {
                 // FileShare.ReadWrite lets the file be read while another process has it open for
                 // writing. On failure the error is logged and null is returned.
                 using (var fileStream = new FileStream(strPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
                 {
-                    xDocument = XElement.Load(fileStream);
+                    rootElement = XElement.Load(fileStream);
                 }
             }
             catch (Exception ex)
@@ -1372,7 +1372,7 @@ namespace SyncFilesService
                     objDBWebService = null;
                 }
             }
-            return xDocument;
+            return rootElement;
         }
 
         protected override void Dispose(bool disposing)
