@@ -285,7 +285,7 @@ namespace SyncSharedFilesService
 
                         if (dtOwnerComputers.Rows[i]["Status"].ToString() == "1")
                         {
-                            if (childElements.Count().ToString() == "0")
+                            if (childElements.Count() == 0)
                             {
                                 string NickName = dtOwnerComputers.Rows[i]["NickName"].ToString();
                                 string tempFolderName = NickName;
@@ -789,15 +789,14 @@ namespace SyncSharedFilesService
 
                     objFIS.Length = intFileInitialLength;
 
-                    EltatoWCFServiceRef.FileItemStream objFileItemStream = new EltatoWCFServiceRef.FileItemStream();
                     EltatoWCFServiceRef.IEltatoWCFService objService = new EltatoWCFServiceRef.EltatoWCFServiceClient();
 
-                    objFileItemStream = objService.UpdateReceiveFileFromTransfer(objFIS);
+                    EltatoWCFServiceRef.FileItemStream objFileItemStream = objService.UpdateReceiveFileFromTransfer(objFIS);
 
 
                     if (objFileItemStream.FileName != "")
                     {
-                        dsData = objFileItemStream.DsData as DataSet;
+                        dsData = objFileItemStream.DsData;
                         IsFileExists = bool.Parse(dsData.Tables[0].Rows[0]["IsFileExists"].ToString());
                         if (bool.Parse(dsData.Tables[0].Rows[0]["IsFileExists"].ToString()))
                         {
@@ -1468,8 +1467,7 @@ namespace SyncSharedFilesService
                     intFileInitialLength = new FileInfo(strFinalPathToSave).Length;
 
                 objFIS.Length = intFileInitialLength;
-                EltatoWCFServiceRef.FileItemStream objFileItemStream = new EltatoWCFServiceRef.FileItemStream();
-                objFileItemStream = objService1.UpdateReceiveFileFromTransfer(objFIS);
+                EltatoWCFServiceRef.FileItemStream objFileItemStream = objService1.UpdateReceiveFileFromTransfer(objFIS);
 
                 using (FileStream fs = new FileStream(strFinalPathToSave, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                 {
@@ -1479,16 +1477,13 @@ namespace SyncSharedFilesService
                     while (true)
                     {
                         bytesRead = objFileItemStream.FileByteStream.Read(buffer, 0, bufferSize);
-                        int i = 0;
+                        int intIsComplete = 0;
                         if (bytesRead == 0)
                         {
                             EltatoWCFServiceRef.DownloadFileRequest request = new EltatoWCFServiceRef.DownloadFileRequest();
                             request.SharedFileTransferID = SharedFileTransferID.ToString();
-                            EltatoWCFServiceRef.DownloadFileRequest response = new EltatoWCFServiceRef.DownloadFileRequest();
-                            response = objService2.CheckFileSentStatus(request);
-                            bool blnFlag = false;
-                            blnFlag = response.FileSentStatus;
-                            if (blnFlag == true)
+                            EltatoWCFServiceRef.DownloadFileRequest response = objService2.CheckFileSentStatus(request);
+                            if (response.FileSentStatus)
                             {
                                 if (response.Length == new FileInfo(strFinalPathToSave).Length)
                                 {
@@ -1497,7 +1492,7 @@ namespace SyncSharedFilesService
                                     ((IDisposable)objService1).Dispose();
                                     ((IDisposable)objService2).Dispose();
                                     fs.Close();
-                                    i=1;
+                                    intIsComplete=1;
                                 }
                                 else
                                 {
@@ -1525,7 +1520,7 @@ namespace SyncSharedFilesService
                                 return;
                             }
                         }
-                        if(i==1)
+                        if(intIsComplete==1)
                         {
                             ((ICommunicationObject)objService2).Close();
                             ((ICommunicationObject)objService1).Close();
